@@ -77,11 +77,32 @@ public class MinimapView : BaseView<IMinimapViewModel>
 		RefreshPrizeQuantities();
 	}
 
+	/// <summary>
+	/// Each slot shows one prize of the view model; the slots beyond the prizes are hidden.
+	/// </summary>
 	private void RefreshPrizeImages()
 	{
+		var prizes = ViewModel.Prizes;
+		for (int i = 0; i < m_prizeWindowImages.Length; i++)
+		{
+			m_prizeWindowImages[i].gameObject.SetActive(i < prizes.Count);
+			if (i < prizes.Count)
+			{
+				m_prizeWindowImages[i].sprite = IconDatabase.GetSprite(prizes[i].Key);
+			}
+		}
 	}
 	private void RefreshPrizeQuantities()
 	{
+		var prizes = ViewModel.Prizes;
+		for (int i = 0; i < m_prizeWindowQuantityTexts.Length; i++)
+		{
+			m_prizeWindowQuantityTexts[i].gameObject.SetActive(i < prizes.Count);
+			if (i < prizes.Count)
+			{
+				m_prizeWindowQuantityTexts[i].text = "x" + prizes[i].Value;
+			}
+		}
 	}
 
 	#endregion

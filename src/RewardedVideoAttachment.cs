@@ -81,8 +81,8 @@ public class RewardedVideoAttachment : MonoBehaviour
 
     private void TargetedAdsConsentPopupOnConfirmEvent()
     {
-        LannodexSaveService.Instance.playerData.hasOptedInForTargetedAds = true;
-        LannodexSaveService.Instance.Save(false);
+        SmurfsSaveService.Instance.playerData.hasOptedInForTargetedAds = true;
+        SmurfsSaveService.Instance.Save(false);
 
         Dictionary<string, object> evt = new Dictionary<string, object>();
         evt.Add("itemName", "targetAds-opted-IN");

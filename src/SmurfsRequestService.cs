@@ -411,13 +411,11 @@ public class SmurfsRequestService : MonoBehaviour
 
     /// <summary>
     /// The border is the berry balance times the multiplier rounded up; for example 40 berries with
-    /// a multiplier of 1.2 gives 40 * 2 = 80, and prices of 80 or less count as affordable.
+    /// a multiplier of 1.2 gives 48, and prices of 48 or less count as affordable.
     /// </summary>
     private void SplitDecorationRequestSelection(List<DecorationData> decorationDataList, int smurfberryAmount, List<DecorationData> lessThanEqualToSmurfberryBorder, List<DecorationData> greaterThanSmurfberryBorder)
     {
-        // The multiplier is rounded before multiplying, so any fractional multiplier acts as the
-        // next whole number.
-        var smurfberryPriceBorder = smurfberryAmount * UnityEngine.Mathf.CeilToInt(GameConstants.GetFloat("SMURF_DECOR_REQUEST_SMURFBERRY_PRICE_BORDER_MULTIPLIER"));
+        var smurfberryPriceBorder = UnityEngine.Mathf.CeilToInt(smurfberryAmount * GameConstants.GetFloat("SMURF_DECOR_REQUEST_SMURFBERRY_PRICE_BORDER_MULTIPLIER"));
         foreach (var decorationData in decorationDataList)
         {
             if (decorationData.price <= smurfberryPriceBorder)

@@ -208,10 +208,11 @@ namespace Sony {
 		}
 
 		/// <summary>
-		/// Expiry clears only the loading flag, so IsRewardedAdLoaded stays true until a video is
-		/// closed.
+		/// An expired video can no longer be played, so both flags clear and the polling loop asks
+		/// for a new one.
 		/// </summary>
 		void OnVideoExpired(string adUnitId) {
+			IsRewardedAdLoaded = false;
 			IsRewardedAdLoading = false;
 		}
 

@@ -106,9 +106,7 @@ namespace Sony {
 				}
 
 				if(rewardedAdRules.collectionResetsAtMidnight) {
-					// Compares only the day of the month, so the same date in a different month
-					// counts as the same day.
-					if(PlayerData.rvLastViewTimeCollection.Day != DateTimeOffset.Now.Day) {
+					if(PlayerData.rvLastViewTimeCollection.Date != DateTimeOffset.Now.Date) {
 						PlayerData.rvCollectionViews = 0;
 					}
 				}
@@ -132,7 +130,7 @@ namespace Sony {
 				int adViews;
 				// The daily count resets here, and the cleared count is saved only on the next
 				// save.
-				if(videosSinceDay.Day == DateTimeOffset.Now.Day) {
+				if(videosSinceDay.Date == DateTimeOffset.Now.Date) {
 					adViews = PlayerData.rvViewsToday;
 				}
 				else {
@@ -216,10 +214,9 @@ namespace Sony {
 		}
 
 		void OnRewardedVideoFinished(bool didWatch) {
+			// Music comes back whether or not the video was watched.
+			instance.RestoreBGM();
 			if(didWatch) {
-				// Music is restored only after a completed view, so a skipped video leaves it
-				// muted until the next Start.
-				instance.RestoreBGM();
 				if(instance.currentPlacement != AdLocation.COLLECTIONCOINS) {
 					PlayerData.rvViewsToday++;
 					PlayerData.rvLastViewTime = DateTimeOffset.Now;
@@ -295,7 +292,7 @@ namespace Sony {
 				}
 
 				// Uses UTC days, while the rewarded checks use local days.
-				if(PlayerData.interstitialLastViewTime.Day != DateTimeOffset.UtcNow.Day) {
+				if(PlayerData.interstitialLastViewTime.UtcDateTime.Date != DateTimeOffset.UtcNow.UtcDateTime.Date) {
 					PlayerData.interstitialViewsToday = 0;
 				}
 				else if(PlayerData.interstitialViewsToday >= interstitialRules.maxViewsPerDay) {
@@ -303,8 +300,7 @@ namespace Sony {
 					continue;
 				}
 
-				// interstitialPlaysSinceView is only reset here and never incremented, so it must
-				// be raised elsewhere before a load can happen.
+				// interstitialPlaysSinceView is raised by PlayInterstitial and reset when a view ends.
 				if(PlayerData.interstitialPlaysSinceView < interstitialRules.playsPerView) {
 					SonyLog.Log(this, "Interstitial load aborted: Cooldown not yet reached");
 					continue;
@@ -323,6 +319,8 @@ namespace Sony {
 				SonyLog.Log(instance, "Aborting interstitial display - placement not enabled.");
 				return false;
 			}
+
+			PlayerData.interstitialPlaysSinceView++;
 
 			if(placement == 0 && instance.doSkipOneInterstitialPlay) {
 				SonyLog.Log(instance, "Aborting interstitial display - just watched a rewarded ad.");

@@ -67,7 +67,7 @@ namespace QuameVio.Lannodex
         private List<string> m_unlockedDecorationsList;
 
         private IPlacematViewModel m_placematViewModel;
-        private MivilinDatabase m_mivilinDb;
+        private SmurfDatabase m_mivilinDb;
 
         private PlacematPlayerData Model { get { return SmurfsSaveService.Instance.playerData.placematPositions; } }
 
@@ -559,7 +559,7 @@ namespace QuameVio.Lannodex
             StartCoroutine(SetDisplayRoutine());
         }
 
-        public void SetData(MivilinDatabase mivilinDatabase, IPlacematViewModel placematViewModel)
+        public void SetData(SmurfDatabase mivilinDatabase, IPlacematViewModel placematViewModel)
         {
             m_mivilinDb = mivilinDatabase;
             m_placematViewModel = placematViewModel;

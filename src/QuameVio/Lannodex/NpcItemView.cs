@@ -2,7 +2,6 @@ using System;
 using QuameVio.Popups;
 using QuameVio.Frameworks.Localization;
 using QuameVio.BubbleShooter;
-using QuameVio.Frameworks.Logging;
 using QuameVio.ToolTips;
 using UnityEngine;
 using UnityEngine.Serialization;

@@ -13,7 +13,7 @@ namespace QuameVio.Lannodex
 {
 	public class PlacematNpcView : BaseView<IPlacematNpcViewModel>, IBeginDragHandler, IDragHandler, IEndDragHandler, IPointerDownHandler, IPointerUpHandler
 	{
-		[SerializeField] private MivilinDatabase 		m_mivilinDatabase;
+		[SerializeField] private SmurfDatabase 		m_mivilinDatabase;
 		[SerializeField] private Transform 			m_npcAnimParentTransform;
 
 		[SerializeField] private RectTransform 		m_blobShadow;
@@ -158,7 +158,7 @@ namespace QuameVio.Lannodex
 				yield break;
 			}
 
-			var tempNpcType = ( MivilinDatabase.Instance.GetNpcType( npcTypeId ) );
+			var tempNpcType = ( SmurfDatabase.Instance.GetNpcType( npcTypeId ) );
 
 			// Decorations drop their shadow for good: it is set to zero scale and the reference is
 			// cleared, so Update and the drag handlers skip the shadow from then on.
@@ -354,20 +354,20 @@ namespace QuameVio.Lannodex
 
 			// Coins are paid only when the request service reports the request fulfilled. Tapping
 			// an unfulfilled request does nothing.
-			if ( SmurfsRequestService.Instance.HasFulfilledMivilinDecorRequest( ViewModel.UniqueNpcId ) )
+			if ( SmurfsRequestService.Instance.HasFulfilledSmurfDecorRequest( ViewModel.UniqueNpcId ) )
 			{
 				// give coins for request
 				var decorData = ( DecorationData )null;
 				if ( m_mivilinDatabase.TryGetDecorationData( ViewModel.DecorationRequest, out decorData ) )
 				{
-					MivilinInventory.AddCoins( decorData.coinBonus, CoinEffector.SMURFREQUESTFILLED, null, true, m_requestGraphicContainer.TransformPoint( Vector3.zero ) );
+					SmurfInventory.AddCoins( decorData.coinBonus, CoinEffector.SMURFREQUESTFILLED, null, true, m_requestGraphicContainer.TransformPoint( Vector3.zero ) );
 				}
 
-				Sony.Analytics.MivilinRequest_Event( MivilinRequestStateEnum.REWARDED, ViewModel.UniqueNpcId, ViewModel.DecorationRequest );
+				Sony.Analytics.SmurfRequest_Event( SmurfRequestStateEnum.REWARDED, ViewModel.UniqueNpcId, ViewModel.DecorationRequest );
 
 				// Removing the request from the service right after payment keeps the same
 				// fulfilled request from paying twice.
-				SmurfsRequestService.Instance.RemoveMivilinDecorRequest( ViewModel.UniqueNpcId );
+				SmurfsRequestService.Instance.RemoveSmurfDecorRequest( ViewModel.UniqueNpcId );
 
 				ViewModel.DecorationRequest = null;
 				ViewModel.DecorationRequestComplete = false;

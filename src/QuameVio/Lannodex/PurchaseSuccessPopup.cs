@@ -1,5 +1,3 @@
-using Decorations;
-using QuameVio.Frameworks.Logging;
 using QuameVio.Frameworks.Localization;
 using QuameVio.BubbleShooter;
 using UnityEngine;

@@ -1,9 +1,7 @@
 using System;
-using QuameVio.Frameworks.Logging;
 using QuameVio.Frameworks.Localization;
 using UnityEngine;
 using UnityEngine.UI;
-using QuameVio.Sound;
 
 namespace QuameVio.Lannodex
 {
