@@ -6,7 +6,6 @@ namespace Sony {
 	using System.Collections.Generic;
 	using QuameVio.Lannodex;
 	using QuameVio.Popups;
-	using SonyLog = Sony.SonyLog;
 	using MopubConsent = MoPubBase.Consent;
 
 	/// <summary>

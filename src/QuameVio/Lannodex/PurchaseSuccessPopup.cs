@@ -1,4 +1,5 @@
 using QuameVio.Frameworks.Localization;
+using QuameVio.Popups;
 using QuameVio.BubbleShooter;
 using UnityEngine;
 using UnityEngine.Events;

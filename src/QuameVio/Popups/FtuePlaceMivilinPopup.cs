@@ -1,0 +1,9 @@
+namespace QuameVio.Popups
+{
+    /// <summary>
+    /// First-time help for placing a bought decoration (resource "FtuePlaceMivilinPopUp").
+    /// </summary>
+    public class FtuePlaceMivilinPopup : ClosePopup
+    {
+    }
+}

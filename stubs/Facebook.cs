@@ -1,0 +1,159 @@
+// Stand-in for the Facebook SDK (Facebook.Unity): not the SDK; no network. Logging in signs in as the user a setting names (and fails when none is set); a profile picture is a blank texture. Callbacks are answered at once.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Facebook.Unity
+{
+	public delegate void InitDelegate();
+
+	public delegate void FacebookDelegate<T>(T result);
+
+	public enum HttpMethod
+	{
+		GET,
+		POST,
+		DELETE
+	}
+
+	public class AccessToken
+	{
+		/// <summary>The token of the signed-in user, or null.</summary>
+		public static AccessToken CurrentAccessToken { get; internal set; }
+
+		public string UserId { get; private set; }
+
+		internal AccessToken(string userId)
+		{
+			UserId = userId;
+		}
+	}
+
+	public interface ILoginResult
+	{
+		string Error { get; }
+		bool Cancelled { get; }
+		AccessToken AccessToken { get; }
+	}
+
+	public interface IGraphResult
+	{
+		string Error { get; }
+		Texture2D Texture { get; }
+	}
+
+	class LoginResult : ILoginResult
+	{
+		public string Error { get; set; }
+		public bool Cancelled { get; set; }
+		public AccessToken AccessToken { get; set; }
+	}
+
+	class GraphResult : IGraphResult
+	{
+		public string Error { get; set; }
+		public Texture2D Texture { get; set; }
+	}
+
+	public static class FB
+	{
+		/// <summary>Setting: the user id a login signs in as (env FB_USER); null makes logins fail.</summary>
+		public static string StandInUserId { get; set; } = Environment.GetEnvironmentVariable("FB_USER");
+
+		public static bool IsInitialized { get; private set; }
+
+		public static bool IsLoggedIn
+		{
+			get { return AccessToken.CurrentAccessToken != null; }
+		}
+
+		public static void Init(InitDelegate onInitComplete = null)
+		{
+			IsInitialized = true;
+			Debug.Log("Facebook stand-in: initialized");
+			if (onInitComplete != null)
+			{
+				onInitComplete();
+			}
+		}
+
+		public static void LogInWithReadPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
+		{
+			var result = new LoginResult();
+			if (!IsInitialized)
+			{
+				result.Error = "FB.Init has not been called";
+			}
+			else if (string.IsNullOrEmpty(StandInUserId))
+			{
+				result.Error = "no user to log in as (FB.StandInUserId is not set)";
+			}
+			else
+			{
+				AccessToken.CurrentAccessToken = new AccessToken(StandInUserId);
+				result.AccessToken = AccessToken.CurrentAccessToken;
+			}
+			string asked = permissions == null ? "" : string.Join(", ", permissions);
+			Debug.Log("Facebook stand-in: login (" + asked + ") " + (result.Error == null ? "as " + StandInUserId : "failed: " + result.Error));
+			if (callback != null)
+			{
+				callback(result);
+			}
+		}
+
+		public static void LogOut()
+		{
+			AccessToken.CurrentAccessToken = null;
+			Debug.Log("Facebook stand-in: logged out");
+		}
+
+		/// <summary>
+		/// Answers a GET of "/{id}/picture" (with optional width and height parameters, 50 by 50 when
+		/// absent) with a blank texture of that size; any other query gets an error.
+		/// </summary>
+		public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback)
+		{
+			var result = new GraphResult();
+			string path = query ?? "";
+			string parameters = "";
+			int mark = path.IndexOf('?');
+			if (mark >= 0)
+			{
+				parameters = path.Substring(mark + 1);
+				path = path.Substring(0, mark);
+			}
+			string[] parts = path.Trim('/').Split('/');
+			if (!IsInitialized)
+			{
+				result.Error = "FB.Init has not been called";
+			}
+			else if (method == HttpMethod.GET && parts.Length == 2 && parts[0].Length > 0 && parts[1] == "picture")
+			{
+				result.Texture = new Texture2D(SizeParameter(parameters, "width"), SizeParameter(parameters, "height"));
+			}
+			else
+			{
+				result.Error = "the stand-in answers only GET /{id}/picture, not " + method + " " + query;
+			}
+			Debug.Log("Facebook stand-in: " + method + " " + query + (result.Error == null ? "" : " failed: " + result.Error));
+			if (callback != null)
+			{
+				callback(result);
+			}
+		}
+
+		static int SizeParameter(string parameters, string name)
+		{
+			foreach (var pair in parameters.Split('&'))
+			{
+				int size;
+				string[] kv = pair.Split('=');
+				if (kv.Length == 2 && kv[0] == name && int.TryParse(kv[1], out size) && size > 0)
+				{
+					return size;
+				}
+			}
+			return 50;
+		}
+	}
+}
