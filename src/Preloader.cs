@@ -18,6 +18,8 @@ public class Preloader : MonoBehaviour
 	private IEnumerator Start()
 	{
 		DontDestroyOnLoad(gameObject);
+		// Subscribed first, so the screen is built before the services look for its objects.
+		SceneManager.sceneLoaded += OnSceneLoaded;
 
 		SmurfsSaveService saveService = SmurfsSaveService.Load();
 		Debug.Log("Preloader: save loaded, " + saveService.playerData.placematPositions.npcs.Length + " npcs on the placemat");
@@ -53,7 +55,6 @@ public class Preloader : MonoBehaviour
 
 		SwrveComponent.Create().SDK.Start(Advertising.OnSwrveResourcesUpdated);
 
-		SceneManager.sceneLoaded += OnSceneLoaded;
 		LoadingScreen.LoadLevel("Collection");
 	}
 

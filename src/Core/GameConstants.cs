@@ -47,6 +47,7 @@ public static class GameConstants
 		}
 		s_values = values;
 		ConstantsLoaded = true;
+		UnityEngine.Debug.Log("GameConstants: " + values.Count + " constants read from " + path);
 
 		if (ConstantsLoadedEvent != null)
 		{

@@ -50,6 +50,7 @@ namespace QuameVio.ExampleProject
 
 			file.rewards.RemoveAll(row => row == null);
 			rewards = file.rewards;
+			Debug.Log("RewardDatabase: " + rewards.Count + " rewards read from " + path);
 			return true;
 		}
 

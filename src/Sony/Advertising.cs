@@ -524,6 +524,7 @@ namespace Sony {
 				// later update succeeds.
 				if(!instance.adLoadsInvoked) {
 					instance.adLoadsInvoked = true;
+					SonyLog.Log(instance, "Ad rules read; starting the ad polling.");
 					instance.StartCoroutine(instance.KeepInterstitialLoaded());
 					instance.StartCoroutine(instance.KeepRewardedAdLoaded());
 				}

@@ -743,6 +743,7 @@ namespace QuameVio.MinimapEvent
 
 							if(m_minimapEventDatabase != null)
 							{
+								Debug.Log("MinimapEventManager: database loaded from " + cdnRequest.LocalPath);
 								break;
 							}
 

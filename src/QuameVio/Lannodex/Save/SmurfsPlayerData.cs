@@ -76,7 +76,13 @@ namespace QuameVio.Lannodex
 			{
 				coins = StartingCoins,
 				smurfberries = StartingSmurfberries,
-				timeOfInstall = DateTimeOffset.Now
+				timeOfInstall = DateTimeOffset.Now,
+				placematPositions = new PlacematPlayerData { npcs = new[]
+				{
+					new NpcPlacematData("PapaSmurf", "PapaSmurf", StartingLocationId, new int2(12, 10), false),
+					new NpcPlacematData("Brainy", "Brainy", StartingLocationId, new int2(8, 14), false),
+					new NpcPlacematData("Clumsy", "Clumsy", "mushroomLocation", new int2(10, 6), false)
+				} }
 			};
 		}
 
