@@ -65,7 +65,12 @@ public class MoPubAndroid : MoPubBase
 		{
 			throw new ArgumentNullException("config");
 		}
+		// A fresh start of the SDK, as on a new install: no ad is loaded and no consent is given yet.
 		IsSdkInitialized = true;
+		loadedRewarded.Clear();
+		loadedInterstitials.Clear();
+		consentStatus = Consent.Status.Unknown;
+		consentDialogLoaded = false;
 		string networks = config.NetworksToInit == null ? "" : string.Join(", ", config.NetworksToInit);
 		Debug.Log("MoPub stand-in: SDK initialized for ad unit " + config.AdUnitId + " (networks: " + networks + ")");
 	}

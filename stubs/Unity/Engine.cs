@@ -58,10 +58,11 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>Destroys every object (scene, kept and loaded resources), drops a pending scene load, resets time and the scene name.</summary>
+		/// <summary>Destroys every object (scene, kept and loaded resources), drops a pending scene load and the scene listeners, resets time and the scene name.</summary>
 		public static void ClearWorld()
 		{
 			World.pendingScene = null;
+			SceneManager.ClearListeners();
 			foreach (GameObject go in World.gameObjects.ToArray())
 			{
 				if (!go.destroyed && go.rect.parentTransform == null)
@@ -527,6 +528,11 @@ namespace UnityEngine.SceneManagement
 		public static Scene GetActiveScene()
 		{
 			return new Scene(World.activeScene);
+		}
+
+		internal static void ClearListeners()
+		{
+			sceneLoaded = null;
 		}
 
 		internal static void RaiseSceneLoaded(Scene scene)
