@@ -853,7 +853,8 @@ public class RewardSystemService : MonoBehaviour
 		RewardData reward;
 		ChestType type = GetChestTypeForHeftyRank(rank);
 		
-		reward = GetRewardForChestType(int.MaxValue, type);
+		// Every level is allowed; one below the maximum, as the pool lookup adds one to it.
+		reward = GetRewardForChestType(int.MaxValue - 1, type);
 		
 		// Fall back on the default reward for in-game currency
 		if(reward == null)
