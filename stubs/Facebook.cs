@@ -1,5 +1,6 @@
-// Stand-in for the Facebook SDK (Facebook.Unity): not the SDK; no network. Logging in signs in as the user a setting names (and fails when none is set); a profile picture is a blank texture. Callbacks are answered at once.
+// Stand-in for the Facebook SDK (Facebook.Unity): not the SDK; no network. Logging in signs in as the user a setting names (and fails when none is set); a profile picture is a blank texture. A login is answered on a later frame, as the SDK's login dialog answers; other callbacks at once.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -55,6 +56,24 @@ namespace Facebook.Unity
 		public Texture2D Texture { get; set; }
 	}
 
+	/// <summary>The login dialog: answers on the next frame; clearing the world drops the answer.</summary>
+	class LoginDialog : MonoBehaviour
+	{
+		internal static void AnswerLater(Action answer)
+		{
+			var go = new GameObject("Facebook login dialog");
+			DontDestroyOnLoad(go);
+			go.AddComponent<LoginDialog>().StartCoroutine(Answer(go, answer));
+		}
+
+		static IEnumerator Answer(GameObject go, Action answer)
+		{
+			yield return null;
+			Destroy(go);
+			answer();
+		}
+	}
+
 	public static class FB
 	{
 		/// <summary>Setting: the user id a login signs in as (env FB_USER); null makes logins fail.</summary>
@@ -97,7 +116,7 @@ namespace Facebook.Unity
 			Debug.Log("Facebook stand-in: login (" + asked + ") " + (result.Error == null ? "as " + StandInUserId : "failed: " + result.Error));
 			if (callback != null)
 			{
-				callback(result);
+				LoginDialog.AnswerLater(() => callback(result));
 			}
 		}
 
