@@ -130,7 +130,7 @@ namespace QuameVio.Lannodex
 		public bool IsPickedUp
 		{
 			get { return m_isPickedUp; }
-			set { m_isPickedUp = value; Raise("IsPickedUp"); }
+			set { if (m_isPickedUp == value) return; m_isPickedUp = value; Raise("IsPickedUp"); }
 		}
 
 		public bool IsGettingStored
