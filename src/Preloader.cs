@@ -1,5 +1,6 @@
 using System.Collections;
 using QuameVio.Lannodex;
+using QuameVio.Lannodex.Collection;
 using QuameVio.MinimapEvent;
 using QuameVio.Popups;
 using QuameVio.ServerService;
@@ -39,6 +40,7 @@ public class Preloader : MonoBehaviour
 		RewardSystemService.CreateInstance(saveService, downloadManager);
 		SmurfsRequestService.CreateInstance(saveService);
 		MinimapEventManager.CreateInstance(saveService, downloadManager);
+		DontDestroyOnLoad(MinimapEventManager.Instance.gameObject);
 
 		NewPopupService.Create();
 		ToolTipService.Create();
@@ -84,6 +86,8 @@ public class Preloader : MonoBehaviour
 		CollectionPanesController panes = Instantiate(Resources.Load<CollectionPanesController>("CollectionPanesController"), Vector3.zero, Quaternion.identity, root);
 		DecorationsPaneView decorationsPane = Instantiate(Resources.Load<DecorationsPaneView>("DecorationsPaneView"), Vector3.zero, Quaternion.identity, panes.transform);
 		panes.Init(placematViewModel, decorationsPane);
+		// One theme page per theme, as the pane's prefab sets its scroll.
+		decorationsPane.GetComponentInChildren<PageButtonHorizontalScroll>().PageCount = CollectionLocationDatabase.Instance.themes.Length;
 
 		Transform placemat = new GameObject("Placemat").transform;
 		placemat.SetParent(root);

@@ -681,7 +681,7 @@ namespace QuameVio.Lannodex
                             // Put the unseen NPC counter up
                             m_unseenNpcCount[npcUnlockLocation]++;
 
-                            m_recentlyUnlockedIdBasedOnLocations[allDecorations[i].npcUnlockLocation] = decorId;
+                            m_recentlyUnlockedIdBasedOnLocations[npcUnlockLocation] = decorId;
                             isUnlocked = false;
                         }
 

@@ -41,8 +41,8 @@ namespace QuameVio.Lannodex
 		public int coinBonus;
 		/// <summary>The store offers it from this level on.</summary>
 		public int levelUnlock;
-		/// <summary>The location it belongs to; empty means the village.</summary>
-		public string npcUnlockLocation;
+		/// <summary>The location it belongs to; empty means the village (the engine's serializer gives "" for an absent string, never null).</summary>
+		public string npcUnlockLocation = string.Empty;
 		/// <summary>The theme it belongs to; empty fits every theme.</summary>
 		public string npcThemeType;
 		public bool isPurchaseable;

@@ -92,7 +92,6 @@ namespace QuameVio.Lannodex
             }
 
             saveService.playerData.smurfberries -= price;
-            saveService.Save();
 
             var itemData = m_itemData;
             var itemView = m_itemView;
@@ -102,6 +101,8 @@ namespace QuameVio.Lannodex
             {
                 BuyButtonAction(itemData, itemView);
             }
+            // Saved once the pane has added the bought copy, so the charge is never saved without it.
+            saveService.Save();
         }
 
         private void HandleCancelClicked()

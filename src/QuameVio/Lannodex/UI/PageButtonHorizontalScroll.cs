@@ -22,6 +22,12 @@ namespace QuameVio.Lannodex
 
         public event Action<int> OnPageScrollChanged;
 
+        /// <summary>The prefab's page count, for a screen built in code.</summary>
+        public int PageCount
+        {
+            set { m_pageCount = value; }
+        }
+
         private int m_pageIndex;
         private float m_scrollStartX;
         private float m_scrollElapsed;
