@@ -65,8 +65,10 @@ public class MoPubAndroid : MoPubBase
 		{
 			throw new ArgumentNullException("config");
 		}
-		// A fresh start of the SDK, as on a new install: no ad is loaded and no consent is given yet.
+		// A fresh start of the SDK, as on a new install: no ad is loaded, no consent is given yet, and
+		// no listener of an earlier start (a destroyed one) is called.
 		IsSdkInitialized = true;
+		MoPubManager.ClearListeners();
 		loadedRewarded.Clear();
 		loadedInterstitials.Clear();
 		consentStatus = Consent.Status.Unknown;
@@ -263,6 +265,22 @@ public class MoPubManager : MonoBehaviour
 				Debug.LogError("MoPub stand-in: a callback failed: " + e);
 			}
 		}
+	}
+
+	internal static void ClearListeners()
+	{
+		OnRewardedVideoLoadedEvent = null;
+		OnRewardedVideoFailedEvent = null;
+		OnRewardedVideoExpiredEvent = null;
+		OnRewardedVideoReceivedRewardEvent = null;
+		OnRewardedVideoClosedEvent = null;
+		OnInterstitialLoadedEvent = null;
+		OnInterstitialFailedEvent = null;
+		OnInterstitialExpiredEvent = null;
+		OnInterstitialDismissedEvent = null;
+		OnConsentDialogLoadedEvent = null;
+		OnConsentDialogFailedEvent = null;
+		OnConsentStatusChangedEvent = null;
 	}
 
 	internal static void RewardedVideoLoaded(string adUnitId)
