@@ -40,7 +40,6 @@ public class Preloader : MonoBehaviour
 		RewardSystemService.CreateInstance(saveService, downloadManager);
 		SmurfsRequestService.CreateInstance(saveService);
 		MinimapEventManager.CreateInstance(saveService, downloadManager);
-		DontDestroyOnLoad(MinimapEventManager.Instance.gameObject);
 
 		NewPopupService.Create();
 		ToolTipService.Create();

@@ -46,6 +46,8 @@ namespace QuameVio.MinimapEvent
 			MinimapEventManager instance = GameObject.Instantiate(prefab) as MinimapEventManager;
             instance.Init(saveService, downloadManager);
 			Instance = instance;
+			// Kept across scene loads, like the other services, so its downloads go on.
+			DontDestroyOnLoad(instance.gameObject);
 		}
 
 		#endregion
