@@ -101,6 +101,9 @@ public class RewardTests
 		// hefty chests: random boosters, then unlimited-heart hours
 		Assert.Equal("6+9 5+5 4+2", string.Join(" ", new[] { 1, 101, 1000 }.Select(Rewards.GetRewardBasedOnRankForHeftysChallenge)
 			.Select(reward => NotHearts(reward) + "+" + Q(reward, UnlimitedHearts))));
+		// other ranks take a database Wood row (never coins with berries, unlike the default)
+		RewardData wood = Rewards.GetRewardBasedOnRankForHeftysChallenge(2000);
+		Assert.False(Q(wood, CoinsSingle) > 0 && Q(wood, SmurfberrySingle) > 0);
 	}
 
 	[Theory]
