@@ -93,7 +93,7 @@ public class StoreTests
 		player.highestLevelCompletedIndex = 3;
 		Own(player, "pinkHouse", "copy1", "INVENTORY", true);
 		Own(player, "pinkHouse", "copy2", "INVENTORY", true);
-		player.decorationsSeenInventory.AddRange(new[] { "flowerBed", "goldenFountain" });
+		player.decorationsSeenInventory.Add("flowerBed");
 
 		var pane = Open(0f);
 
@@ -101,8 +101,9 @@ public class StoreTests
 			Locations.Select(l => string.Join(",", pane.GetDecorationsForLocation(l).Select(d => d.decorationId))));
 		var house = Item("pinkHouse");
 		Assert.Equal((true, 2, true, false, 80), (house.isStored, house.quantityStored, house.isUnlocked, house.isSeenByPlayer, house.npcItemPrice));
-		Assert.Equal(new[] { 1, 2, 0 }, Locations.Select(pane.GetUnseenNpcCountForLocation));
-		Assert.Equal(new[] { "pinkHouse", "mysteryBox", "" }, Locations.Select(pane.GetRecentlyUnlockedId));
+		Assert.Equal(new[] { 2, 2, 0 }, Locations.Select(pane.GetUnseenNpcCountForLocation));
+		// goldenFountain has no location: filed, counted and recently unlocked under the village
+		Assert.Equal(new[] { "goldenFountain", "mysteryBox", "" }, Locations.Select(pane.GetRecentlyUnlockedId));
 	}
 
 	[Theory]
