@@ -215,6 +215,7 @@ public class StoreTests
 		var copy = player.placematPositions.npcs.Last();
 		Assert.Equal((0, "pinkHouse", "INVENTORY", true, false), (player.smurfberries, copy.npcId, copy.location, copy.wasPurchased, On(Detail)));
 		Assert.Matches("^pinkHouse.", copy.uniqueNpcId);
+		Assert.Contains(copy.uniqueNpcId, File.ReadAllText(SmurfsSaveService.SavePath)); // saved with its charge
 		Assert.Equal(new[] { "pinkHouse" }, placed);
 
 		TapBuy("flowerBed");
