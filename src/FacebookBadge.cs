@@ -19,8 +19,8 @@ public class FacebookBadge : MonoBehaviour
     private bool m_isDestroyed;
 
     /// <summary>
-    /// Static so the flag survives the scene reload that destroys this instance; the new badge's
-    /// OnSceneLoaded grants the reward.
+    /// Static so the flag survives the scene reload that destroys this instance; this instance's
+    /// OnSceneLoaded, still subscribed, grants the reward.
     /// </summary>
     private static bool doRewardOnSceneLoad;
     private FacebookLoginFlowController m_facebookLoginFlowController;
@@ -144,8 +144,9 @@ public class FacebookBadge : MonoBehaviour
         SaveService.Save(true);
         Sony.Deeplinks.Process("grantCoins-" + loginReward);
         // If the save response is still pending after 10 seconds, the collection is reloaded
-        // anyway.
-        StartCoroutine(SyncAfterFacebookTimeoutRoutine());
+        // anyway. A destroyed badge can start no coroutine.
+        if (!m_isDestroyed)
+            StartCoroutine(SyncAfterFacebookTimeoutRoutine());
     }
 
     private void OnSceneLoaded(UnityEngine.SceneManagement.Scene scene,

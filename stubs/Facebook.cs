@@ -12,9 +12,7 @@ namespace Facebook.Unity
 
 	public enum HttpMethod
 	{
-		GET,
-		POST,
-		DELETE
+		GET
 	}
 
 	public class AccessToken
@@ -127,52 +125,30 @@ namespace Facebook.Unity
 		}
 
 		/// <summary>
-		/// Answers a GET of "/{id}/picture" (with optional width and height parameters, 50 by 50 when
-		/// absent) with a blank texture of that size; any other query gets an error.
+		/// Answers "/{id}/picture" with a blank 50 by 50 texture (the size of the SDK's default
+		/// picture); any other query gets an error.
 		/// </summary>
 		public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback)
 		{
 			var result = new GraphResult();
-			string path = query ?? "";
-			string parameters = "";
-			int mark = path.IndexOf('?');
-			if (mark >= 0)
-			{
-				parameters = path.Substring(mark + 1);
-				path = path.Substring(0, mark);
-			}
-			string[] parts = path.Trim('/').Split('/');
+			string[] parts = (query ?? "").Trim('/').Split('/');
 			if (!IsInitialized)
 			{
 				result.Error = "FB.Init has not been called";
 			}
-			else if (method == HttpMethod.GET && parts.Length == 2 && parts[0].Length > 0 && parts[1] == "picture")
+			else if (parts.Length == 2 && parts[0].Length > 0 && parts[1] == "picture")
 			{
-				result.Texture = new Texture2D(SizeParameter(parameters, "width"), SizeParameter(parameters, "height"));
+				result.Texture = new Texture2D(50, 50);
 			}
 			else
 			{
-				result.Error = "the stand-in answers only GET /{id}/picture, not " + method + " " + query;
+				result.Error = "the stand-in answers only GET /{id}/picture, not " + query;
 			}
 			Debug.Log("Facebook stand-in: " + method + " " + query + (result.Error == null ? "" : " failed: " + result.Error));
 			if (callback != null)
 			{
 				callback(result);
 			}
-		}
-
-		static int SizeParameter(string parameters, string name)
-		{
-			foreach (var pair in parameters.Split('&'))
-			{
-				int size;
-				string[] kv = pair.Split('=');
-				if (kv.Length == 2 && kv[0] == name && int.TryParse(kv[1], out size) && size > 0)
-				{
-					return size;
-				}
-			}
-			return 50;
 		}
 	}
 }

@@ -43,7 +43,7 @@ public class SwrveSDK
 	/// <summary>Every analytics event handed to NamedEvent, in order.</summary>
 	public List<(string name, Dictionary<string, string> payload)> SentEvents { get; private set; }
 
-	public SwrveSDK()
+	internal SwrveSDK()
 	{
 		ResourceManager = new SwrveResourceManager();
 		SentEvents = new List<(string name, Dictionary<string, string> payload)>();

@@ -58,6 +58,7 @@ public class FacebookTests
 
 		Assert.True(badge == null);
 		Assert.False(Badge().gameObject.activeSelf);
+		Assert.False(LoadingScreen.isLoading); // the reload ran all its listeners
 		Assert.Equal("fb-42", player.facebookId);
 		Assert.True(player.earnedFacebookIncent);
 		Assert.Equal(coins + 100, player.coins);

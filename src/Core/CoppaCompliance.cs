@@ -7,7 +7,7 @@ using UnityEngine;
 public static class CoppaCompliance
 {
 	private const string AgeKey = "CoppaAge";
-	public const int MinorAgeLimit = 13;
+	private const int MinorAgeLimit = 13;
 
 	public static bool AgeSet
 	{
@@ -24,11 +24,6 @@ public static class CoppaCompliance
 
 	public static void SetAge(int age)
 	{
-		if (age < 0)
-		{
-			LogIt.Error("CoppaCompliance", "Ignoring negative age " + age);
-			return;
-		}
 		PlayerPrefs.SetInt(AgeKey, age);
 		PlayerPrefs.Save();
 	}

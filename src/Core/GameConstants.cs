@@ -58,40 +58,12 @@ public static class GameConstants
 
 	public static int GetInt(string key)
 	{
-		JToken token;
-		if (TryGetScalar(key, out token))
-		{
-			if (token.Type == JTokenType.Integer || token.Type == JTokenType.Float)
-			{
-				return (int)Math.Round(token.Value<double>());
-			}
-			int value;
-			if (int.TryParse(token.ToString(), NumberStyles.Integer, CultureInfo.InvariantCulture, out value))
-			{
-				return value;
-			}
-			LogIt.Warn("GameConstants", key + " is not a whole number: " + token);
-		}
-		return 0;
+		return (int)Math.Round(GetNumber(key));
 	}
 
 	public static float GetFloat(string key)
 	{
-		JToken token;
-		if (TryGetScalar(key, out token))
-		{
-			if (token.Type == JTokenType.Integer || token.Type == JTokenType.Float)
-			{
-				return token.Value<float>();
-			}
-			float value;
-			if (float.TryParse(token.ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
-			{
-				return value;
-			}
-			LogIt.Warn("GameConstants", key + " is not a number: " + token);
-		}
-		return 0f;
+		return (float)GetNumber(key);
 	}
 
 	public static string GetString(string key)
@@ -111,43 +83,27 @@ public static class GameConstants
 	public static bool TryGetString(string key, out string value)
 	{
 		JToken token;
-		if (key != null && s_values.TryGetValue(key, out token) && token is JValue && token.Type != JTokenType.Null)
-		{
-			value = Convert.ToString(((JValue)token).Value, CultureInfo.InvariantCulture);
-			return true;
-		}
-		value = null;
-		return false;
+		value = key != null && s_values.TryGetValue(key, out token) && token is JValue && token.Type != JTokenType.Null
+			? Convert.ToString(((JValue)token).Value, CultureInfo.InvariantCulture)
+			: null;
+		return value != null;
 	}
 
 	/// <summary>
-	/// Reads a range written "min-max" or {"min": .., "max": ..}.
+	/// Reads a range written "min-max".
 	/// </summary>
 	public static bool TryGetIntRange(string key, out IntRange range)
 	{
 		range = default(IntRange);
-		JToken token;
-		if (key == null || !s_values.TryGetValue(key, out token))
+		string text;
+		if (!TryGetString(key, out text))
 		{
 			return false;
 		}
 
-		JObject obj = token as JObject;
-		if (obj != null)
-		{
-			JToken min = obj["min"];
-			JToken max = obj["max"];
-			if (min == null || max == null || min.Type != JTokenType.Integer || max.Type != JTokenType.Integer)
-			{
-				return false;
-			}
-			range = new IntRange(min.Value<int>(), max.Value<int>());
-			return true;
-		}
-
-		string text = token.Type == JTokenType.String ? token.Value<string>().Trim() : null;
+		text = text.Trim();
 		// The dash after the first character splits, so a negative minimum still reads.
-		int dash = text == null || text.Length < 2 ? -1 : text.IndexOf('-', 1);
+		int dash = text.Length < 2 ? -1 : text.IndexOf('-', 1);
 		int low, high;
 		if (dash > 0
 			&& int.TryParse(text.Substring(0, dash), NumberStyles.Integer, CultureInfo.InvariantCulture, out low)
@@ -156,19 +112,30 @@ public static class GameConstants
 			range = new IntRange(low, high);
 			return true;
 		}
-		LogIt.Warn("GameConstants", key + " is not a range: " + token);
+		LogIt.Warn("GameConstants", key + " is not a range: " + text);
 		return false;
 	}
 
-	private static bool TryGetScalar(string key, out JToken token)
+	/// <summary>
+	/// A number written as a JSON number or as text; 0, with a warning, when missing or not a number.
+	/// </summary>
+	private static double GetNumber(string key)
 	{
-		if (key != null && s_values.TryGetValue(key, out token) && token is JValue && token.Type != JTokenType.Null)
+		string text;
+		double value;
+		if (!TryGetString(key, out text))
 		{
-			return true;
+			LogIt.Warn("GameConstants", "Missing constant " + key);
 		}
-		LogIt.Warn("GameConstants", "Missing constant " + key);
-		token = null;
-		return false;
+		else if (double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+		{
+			return value;
+		}
+		else
+		{
+			LogIt.Warn("GameConstants", key + " is not a number: " + text);
+		}
+		return 0;
 	}
 }
 

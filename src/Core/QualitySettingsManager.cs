@@ -5,7 +5,7 @@ using UnityEngine;
 /// </summary>
 public static class QualitySettingsManager
 {
-	public const int LowEndMemoryMB = 512;
+	private const int LowEndMemoryMB = 512;
 
 	public static bool IsLowEndDevice
 	{

@@ -10,7 +10,7 @@ using QuameVio.MinimapEvent;
 public class MinimapViewModel : IMinimapViewModel
 {
 	/// <summary>The event's level scene; also the key of its files in loadFilesBeforeSceneLoad.</summary>
-	public const string LevelSceneName = "MinimapLevel";
+	private const string LevelSceneName = "MinimapLevel";
 
 	public event Action<string> PropertyChanged;
 

@@ -14,14 +14,7 @@ namespace QuameVio.ExampleProject
 		public int pool;
 		public int weight;
 		public int requiredLevel;
-
-		private List<BoosterTouple> m_boosters = new List<BoosterTouple>();
-
-		public List<BoosterTouple> boosters
-		{
-			get { return m_boosters; }
-			set { m_boosters = value ?? new List<BoosterTouple>(); }
-		}
+		public List<BoosterTouple> boosters = new List<BoosterTouple>();
 
 		public RewardData()
 		{
@@ -36,10 +29,10 @@ namespace QuameVio.ExampleProject
 			pool = other.pool;
 			weight = other.weight;
 			requiredLevel = other.requiredLevel;
-			m_boosters = new List<BoosterTouple>(other.boosters.Count);
+			boosters = new List<BoosterTouple>(other.boosters.Count);
 			foreach (BoosterTouple booster in other.boosters)
 			{
-				m_boosters.Add(booster == null ? null : booster.Copy());
+				boosters.Add(booster == null ? null : booster.Copy());
 			}
 		}
 
@@ -53,7 +46,7 @@ namespace QuameVio.ExampleProject
 		/// </summary>
 		public void Roll()
 		{
-			foreach (BoosterTouple booster in m_boosters)
+			foreach (BoosterTouple booster in boosters)
 			{
 				if (booster != null)
 				{

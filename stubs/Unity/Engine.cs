@@ -424,37 +424,19 @@ namespace UnityEngine
 			SceneManager.RaiseSceneLoaded(new Scene(sceneName));
 		}
 
-		/// <summary>Instantiate: a fresh object built from the original's recipe, placed, then woken up.</summary>
+		/// <summary>Instantiate (of a GameObject or a component): a fresh object built from the original's recipe, placed, then woken up.</summary>
 		internal static Object Clone(Object original, Transform parent, bool hasPosition, Vector3 position)
 		{
 			if (ReferenceEquals(original, null))
 			{
 				throw new ArgumentException("The Object you want to instantiate is null.");
 			}
-			GameObject source = original as GameObject;
-			if (source == null && original is Component)
-			{
-				source = ((Component)original).go;
-			}
-			if (source == null)
-			{
-				if (original is ScriptableObject)
-				{
-					Object asset = Builder.NewAsset(original.GetType(), original.name + "(Clone)", original.sourceJson);
-					return asset;
-				}
-				Object copy = original.ShallowCopy();
-				copy.destroyed = false;
-				copy.destroyPending = false;
-				return copy;
-			}
-
+			GameObject source = original as GameObject ?? ((Component)original).go;
 			GameObject go = new GameObject(source.name + "(Clone)", true, null);
 			go.building = 1;
 			go.activeFlag = source.activeFlag;
 			go.layer = source.layer;
 			go.rect.localScale = source.rect.localScale;
-			go.rect.sizeDelta = source.rect.sizeDelta;
 			if (parent != null)
 			{
 				go.rect.SetParent(parent, false);
@@ -501,8 +483,7 @@ namespace UnityEngine.SceneManagement
 {
 	public enum LoadSceneMode
 	{
-		Single,
-		Additive
+		Single
 	}
 
 	public struct Scene
@@ -535,22 +516,19 @@ namespace UnityEngine.SceneManagement
 			sceneLoaded = null;
 		}
 
+		/// <summary>One call of the listeners, as in Unity: an exception is logged and the listeners after the one that threw are not called.</summary>
 		internal static void RaiseSceneLoaded(Scene scene)
 		{
-			if (sceneLoaded == null)
+			try
 			{
-				return;
+				if (sceneLoaded != null)
+				{
+					sceneLoaded(scene, LoadSceneMode.Single);
+				}
 			}
-			foreach (Delegate handler in sceneLoaded.GetInvocationList())
+			catch (Exception e)
 			{
-				try
-				{
-					((UnityAction<Scene, LoadSceneMode>)handler)(scene, LoadSceneMode.Single);
-				}
-				catch (Exception e)
-				{
-					Debug.LogError(e.ToString());
-				}
+				Debug.LogError(e.ToString());
 			}
 		}
 	}

@@ -32,7 +32,6 @@ namespace UnityEngine
 	public enum NetworkReachability
 	{
 		NotReachable,
-		ReachableViaCarrierDataNetwork,
 		ReachableViaLocalAreaNetwork
 	}
 
@@ -112,7 +111,6 @@ namespace UnityEngine
 
 		public static void SetInt(string key, int value) { Values[key] = value; Save(); }
 		public static void SetFloat(string key, float value) { Values[key] = (double)value; Save(); }
-		public static void SetString(string key, string value) { Values[key] = value; Save(); }
 
 		public static void Save()
 		{
@@ -131,16 +129,12 @@ namespace UnityEngine
 	public enum TouchPhase
 	{
 		Began,
-		Moved,
-		Stationary,
-		Ended,
-		Canceled
+		Ended
 	}
 
 	public struct Touch
 	{
 		public TouchPhase phase { get; set; }
-		public Vector2 position { get; set; }
 	}
 
 	/// <summary>Set by the host; values stay until changed.</summary>
@@ -175,41 +169,33 @@ namespace UnityEngine
 		}
 	}
 
-	/// <summary>Orthographic, looking along +z from its transform's position.</summary>
+	/// <summary>Orthographic (5 units from the centre to the top) on a 1080 x 1920 pixel screen, looking along +z from its transform's position.</summary>
 	public class Camera : Behaviour
 	{
-		private float? m_aspect;
-
-		public float orthographicSize { get; set; } = 5f;
-		public int pixelWidth { get; set; } = 1080;
-		public int pixelHeight { get; set; } = 1920;
-
-		/// <summary>pixelWidth / pixelHeight unless set.</summary>
-		public float aspect
-		{
-			get { return m_aspect ?? (float)pixelWidth / pixelHeight; }
-			set { m_aspect = value; }
-		}
+		private const float OrthographicSize = 5f;
+		private const float PixelWidth = 1080f;
+		private const float PixelHeight = 1920f;
+		private const float Aspect = PixelWidth / PixelHeight;
 
 		public Vector3 ScreenToViewportPoint(Vector3 position)
 		{
-			return new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z);
+			return new Vector3(position.x / PixelWidth, position.y / PixelHeight, position.z);
 		}
 
 		public Vector3 ScreenToWorldPoint(Vector3 position)
 		{
 			Vector3 viewport = ScreenToViewportPoint(position);
 			Vector3 eye = transform.position;
-			return new Vector3(eye.x + (viewport.x - 0.5f) * 2f * orthographicSize * aspect,
-				eye.y + (viewport.y - 0.5f) * 2f * orthographicSize,
+			return new Vector3(eye.x + (viewport.x - 0.5f) * 2f * OrthographicSize * Aspect,
+				eye.y + (viewport.y - 0.5f) * 2f * OrthographicSize,
 				eye.z + position.z);
 		}
 
 		public Vector3 WorldToViewportPoint(Vector3 position)
 		{
 			Vector3 eye = transform.position;
-			return new Vector3((position.x - eye.x) / (2f * orthographicSize * aspect) + 0.5f,
-				(position.y - eye.y) / (2f * orthographicSize) + 0.5f,
+			return new Vector3((position.x - eye.x) / (2f * OrthographicSize * Aspect) + 0.5f,
+				(position.y - eye.y) / (2f * OrthographicSize) + 0.5f,
 				position.z - eye.z);
 		}
 	}
@@ -219,7 +205,7 @@ namespace UnityEngine
 		public Camera worldCamera { get; set; }
 	}
 
-	/// <summary>Keeps its parameters; there is no state machine. A trigger reads as a bool.</summary>
+	/// <summary>Keeps its parameters (a trigger as a bool set to true); there is no state machine.</summary>
 	public class Animator : Behaviour
 	{
 		private readonly Dictionary<string, int> m_ints = new Dictionary<string, int>();
@@ -228,7 +214,6 @@ namespace UnityEngine
 		public void SetInteger(string name, int value) { m_ints[name] = value; }
 		public int GetInteger(string name) { return m_ints.TryGetValue(name, out int v) ? v : 0; }
 		public void SetBool(string name, bool value) { m_bools[name] = value; }
-		public bool GetBool(string name) { return m_bools.TryGetValue(name, out bool v) && v; }
 		public void SetTrigger(string name) { m_bools[name] = true; }
 	}
 
@@ -238,9 +223,7 @@ namespace UnityEngine
 
 	public enum FilterMode
 	{
-		Point,
-		Bilinear,
-		Trilinear
+		Bilinear
 	}
 
 	public class Texture : Object
@@ -282,9 +265,6 @@ namespace UnityEngine
 	public class SpriteRenderer : Component
 	{
 		public Sprite sprite { get; set; }
-		public Color color { get; set; } = Color.white;
-		public string sortingLayerName { get; set; } = "Default";
-		public int sortingOrder { get; set; }
 	}
 
 	/// <summary>Reads file: URLs at once (no network). A missing file sets error.</summary>

@@ -11,8 +11,6 @@ namespace UnityEngine
 		private string m_name;
 		internal bool destroyed;
 		internal bool destroyPending;
-		/// <summary>The JSON this object was built from (resources), kept so Instantiate can rebuild it.</summary>
-		internal JObject sourceJson;
 
 		public string name
 		{
@@ -96,10 +94,6 @@ namespace UnityEngine
 			{
 				return;
 			}
-			while (go.rect.parentTransform != null)
-			{
-				go = go.rect.parentTransform.go;
-			}
 			go.kept = true;
 		}
 
@@ -127,14 +121,12 @@ namespace UnityEngine
 			return null;
 		}
 
-		internal Object ShallowCopy()
+		internal void Check()
 		{
-			return (Object)MemberwiseClone();
-		}
-
-		internal static MissingReferenceException Missing(Object o)
-		{
-			return new MissingReferenceException("The object of type '" + o.GetType().Name + "' has been destroyed but you are still trying to access it.");
+			if (destroyed)
+			{
+				throw new MissingReferenceException("The object of type '" + GetType().Name + "' has been destroyed but you are still trying to access it.");
+			}
 		}
 	}
 
@@ -151,10 +143,6 @@ namespace UnityEngine
 		internal readonly List<KeyValuePair<Type, JObject>> recipe = new List<KeyValuePair<Type, JObject>>();
 
 		public int layer { get; set; }
-
-		public GameObject() : this("New Game Object")
-		{
-		}
 
 		public GameObject(string name) : this(name, true, null)
 		{
@@ -215,7 +203,7 @@ namespace UnityEngine
 			return (T)AddComponent(typeof(T));
 		}
 
-		public Component AddComponent(Type type)
+		internal Component AddComponent(Type type)
 		{
 			Check();
 			if (typeof(Transform).IsAssignableFrom(type))
@@ -264,14 +252,6 @@ namespace UnityEngine
 			}
 			return default(T);
 		}
-
-		internal void Check()
-		{
-			if (destroyed)
-			{
-				throw Missing(this);
-			}
-		}
 	}
 
 	public class Component : Object
@@ -304,14 +284,6 @@ namespace UnityEngine
 		{
 			return gameObject.GetComponentInChildren<T>();
 		}
-
-		internal void Check()
-		{
-			if (destroyed)
-			{
-				throw Missing(this);
-			}
-		}
 	}
 
 	/// <summary>Translation and scale only; rotation is ignored.</summary>
@@ -326,7 +298,6 @@ namespace UnityEngine
 		public Transform parent
 		{
 			get { return parentTransform; }
-			set { SetParent(value, true); }
 		}
 
 		public Vector3 position
@@ -355,8 +326,17 @@ namespace UnityEngine
 			SetParent(parent, true);
 		}
 
+		/// <summary>A parent that is this transform or one of its children is refused with an error, as in Unity.</summary>
 		public void SetParent(Transform newParent, bool worldPositionStays)
 		{
+			for (Transform t = newParent; t != null; t = t.parentTransform)
+			{
+				if (ReferenceEquals(t, this))
+				{
+					Debug.LogError("Can't make '" + name + "' a child of '" + newParent.name + "', which is itself or one of its children.");
+					return;
+				}
+			}
 			Vector3 worldPos = position;
 			Vector3 worldScale = lossyScale;
 			if (parentTransform != null)
@@ -413,7 +393,7 @@ namespace UnityEngine
 	/// <summary>Anchors and pivot sit at the centre, so anchoredPosition is the local x/y and the rect is centred.</summary>
 	public class RectTransform : Transform
 	{
-		public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
+		public Vector2 sizeDelta { get; } = new Vector2(100f, 100f);
 
 		public Vector2 anchoredPosition
 		{
@@ -441,21 +421,12 @@ namespace UnityEngine
 	{
 		public static T CreateInstance<T>() where T : ScriptableObject
 		{
-			return (T)CreateInstance(typeof(T));
-		}
-
-		public static ScriptableObject CreateInstance(Type type)
-		{
-			return Builder.NewAsset(type, type.Name, null);
+			return (T)Builder.NewAsset(typeof(T), typeof(T).Name);
 		}
 	}
 
 	public class MissingReferenceException : Exception
 	{
-		public MissingReferenceException()
-		{
-		}
-
 		public MissingReferenceException(string message) : base(message)
 		{
 		}

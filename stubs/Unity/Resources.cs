@@ -147,7 +147,6 @@ namespace UnityEngine
 		/// <summary>Fills an asset (ScriptableObject, Sprite, ...); a ScriptableObject then gets Awake and OnEnable.</summary>
 		internal static void FillAsset(Object asset, JObject json, string context)
 		{
-			asset.sourceJson = json;
 			s_chain.Add(asset.GetType());
 			try
 			{
@@ -165,10 +164,11 @@ namespace UnityEngine
 			}
 		}
 
-		internal static ScriptableObject NewAsset(Type type, string name, JObject json)
+		/// <summary>An empty ScriptableObject (CreateInstance, placeholders).</summary>
+		internal static ScriptableObject NewAsset(Type type, string name)
 		{
 			ScriptableObject asset = (ScriptableObject)CreateBare(type, name);
-			FillAsset(asset, json, null);
+			FillAsset(asset, null, null);
 			return asset;
 		}
 
@@ -326,7 +326,7 @@ namespace UnityEngine
 			}
 			if (typeof(ScriptableObject).IsAssignableFrom(type))
 			{
-				return NewAsset(type, name, null);
+				return NewAsset(type, name);
 			}
 			if (type == typeof(Sprite) || type == typeof(AudioClip) || typeof(Texture).IsAssignableFrom(type))
 			{

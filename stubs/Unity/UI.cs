@@ -30,7 +30,6 @@ namespace UnityEngine.Events
 		private readonly List<UnityAction<T0>> m_calls = new List<UnityAction<T0>>();
 
 		public void AddListener(UnityAction<T0> call) { m_calls.Add(call); }
-		public void RemoveListener(UnityAction<T0> call) { m_calls.RemoveAll(c => c == call); }
 
 		public void Invoke(T0 arg0)
 		{
@@ -47,7 +46,7 @@ namespace UnityEngine.UI
 	/// <summary>The host clicks a button by invoking onClick.</summary>
 	public class Button : MonoBehaviour
 	{
-		public UnityEvent onClick { get; set; } = new UnityEvent();
+		public UnityEvent onClick { get; } = new UnityEvent();
 		public bool interactable { get; set; } = true;
 	}
 
@@ -87,7 +86,7 @@ namespace UnityEngine.UI
 	{
 		private bool m_isOn;
 
-		public UnityEvent<bool> onValueChanged { get; set; } = new UnityEvent<bool>();
+		public UnityEvent<bool> onValueChanged { get; } = new UnityEvent<bool>();
 
 		/// <summary>Setting a new value raises onValueChanged, as in Unity.</summary>
 		public bool isOn
@@ -112,7 +111,6 @@ namespace UnityEngine.UI
 		public RectTransform content
 		{
 			get { return m_Content; }
-			set { m_Content = value; }
 		}
 
 		public bool vertical { get; set; } = true;

@@ -18,28 +18,25 @@ namespace QuameVio.ServerService
 		public static string CdnAddress { get; set; } =
 			Environment.GetEnvironmentVariable("GAME_CDN") ?? Path.Combine(AppContext.BaseDirectory, "Cdn");
 
-		private bool m_isDone;
-
-		public Priority Priority { get; private set; }
 		public string Error { get; private set; }
 		public string LocalPath { get; private set; }
 
+		/// <summary>
+		/// The copy is made in the constructor, so there is nothing left to wait for.
+		/// </summary>
 		public override bool keepWaiting
 		{
-			get { return !m_isDone; }
+			get { return false; }
 		}
 
 		public CdnRequest(string file, Priority priority)
 		{
-			Priority = priority;
 			Error = Download(file);
-			IPriorityDownloadManager downloads = PriorityDownloadManager.Instance;
-			LocalPath = downloads.GetLocalPath(file);
+			LocalPath = PriorityDownloadManager.Instance.GetLocalPath(file);
 			if (Error != null)
 			{
 				LogIt.Warn("CdnRequest", "Download of '" + file + "' failed: " + Error);
 			}
-			m_isDone = true;
 		}
 
 		/// <summary>

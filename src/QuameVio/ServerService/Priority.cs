@@ -2,7 +2,6 @@ namespace QuameVio.ServerService
 {
 	public enum Priority
 	{
-		Normal,
-		High
+		Normal
 	}
 }

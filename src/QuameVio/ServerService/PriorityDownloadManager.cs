@@ -22,18 +22,13 @@ namespace QuameVio.ServerService
 			}
 		}
 
-		public string DownloadFolder
-		{
-			get { return Path.Combine(Application.persistentDataPath, "Downloads"); }
-		}
-
 		public string GenerateLocalPath(string file)
 		{
 			if (string.IsNullOrEmpty(file))
 			{
 				return string.Empty;
 			}
-			return Path.Combine(DownloadFolder, file);
+			return Path.Combine(Application.persistentDataPath, "Downloads", file);
 		}
 
 		public string GetLocalPath(string file)

@@ -8,7 +8,7 @@ namespace QuameVio.Frameworks.Localization
 	/// </summary>
 	public static class Localization
 	{
-		public const string ResourceName = "Strings";
+		private const string ResourceName = "Strings";
 
 		private static LocalizationStrings s_strings;
 		private static bool s_loggedMissingResource;

@@ -11,9 +11,9 @@ namespace QuameVio.Lannodex
 	/// </summary>
 	public class SmurfsPlayerData
 	{
-		public const int StartingCoins = 200;
-		public const int StartingSmurfberries = 50;
-		public const string StartingLocationId = "villageLocation";
+		private const int StartingCoins = 200;
+		private const int StartingSmurfberries = 50;
+		private const string StartingLocationId = "villageLocation";
 
 		// Wallet, hearts and boosters
 		public int coins;
@@ -101,18 +101,16 @@ namespace QuameVio.Lannodex
 
 		public int this[BoosterType type]
 		{
-			get { return Get(type); }
+			get
+			{
+				int count;
+				return counts.TryGetValue(type, out count) ? count : 0;
+			}
 		}
 
 		public void Add(BoosterType type, int amount)
 		{
-			counts[type] = Get(type) + amount;
-		}
-
-		public int Get(BoosterType type)
-		{
-			int count;
-			return counts.TryGetValue(type, out count) ? count : 0;
+			counts[type] = this[type] + amount;
 		}
 	}
 

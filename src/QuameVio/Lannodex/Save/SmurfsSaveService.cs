@@ -11,7 +11,7 @@ namespace QuameVio.Lannodex
 	/// </summary>
 	public class SmurfsSaveService
 	{
-		public const string FileName = "player.json";
+		private const string FileName = "player.json";
 
 		private static readonly JsonSerializerSettings s_jsonSettings = new JsonSerializerSettings
 		{

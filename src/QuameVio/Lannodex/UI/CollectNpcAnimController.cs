@@ -69,27 +69,17 @@ namespace QuameVio.Lannodex
 
         public void SetSortingLayer(string layerName)
         {
-            GetSortingLayer().sortingLayerName = layerName;
+            GetComponent<SortingLayer>().sortingLayerName = layerName;
         }
 
         public void SetSortingOrder(int order)
         {
-            GetSortingLayer().sortingOrder = order;
+            GetComponent<SortingLayer>().sortingOrder = order;
         }
 
         public void SetColor(Color color)
         {
             clickTarget.color = color;
-        }
-
-        private SortingLayer GetSortingLayer()
-        {
-            var sortingLayer = GetComponent<SortingLayer>();
-            if (sortingLayer == null)
-            {
-                sortingLayer = gameObject.AddComponent<SortingLayer>();
-            }
-            return sortingLayer;
         }
     }
 }

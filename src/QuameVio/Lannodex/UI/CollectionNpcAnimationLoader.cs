@@ -15,11 +15,10 @@ namespace QuameVio.Lannodex
         public class AnimRequest : CustomYieldInstruction
         {
             public CollectNpcAnimController anim { get; internal set; }
-            public bool isDone { get; internal set; }
 
             public override bool keepWaiting
             {
-                get { return !isDone; }
+                get { return anim == null; }
             }
         }
 
@@ -48,7 +47,6 @@ namespace QuameVio.Lannodex
             var animObject = new GameObject(string.IsNullOrEmpty(modelData) ? id : modelData);
             animObject.AddComponent<SortingLayer>();
             request.anim = animObject.AddComponent<CollectNpcAnimController>();
-            request.isDone = true;
         }
     }
 }

@@ -21,8 +21,6 @@ namespace QuameVio.Lannodex
         {
             var graphicObject = new GameObject("NpcGraphic-" + decorationId);
             graphicObject.transform.SetParent(parent, false);
-            graphicObject.transform.localPosition = Vector3.zero;
-            graphicObject.transform.localScale = Vector3.one;
 
             var controller = graphicObject.AddComponent<CollectNpcGraphicController>();
             controller.SetSprite(GetDecorationThumbnailSprite(decorationId));

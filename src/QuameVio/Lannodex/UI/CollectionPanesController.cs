@@ -13,24 +13,19 @@ namespace QuameVio.Lannodex
     {
         [SerializeField] private Button m_decorationsTabButton;
         [SerializeField] private Button m_smurfsTabButton;
-        [SerializeField] private DecorationsPaneView m_decorationsPane;
         [SerializeField] private GameObject m_missionsBadge;
         [SerializeField] private Text m_missionsBadgeText;
 
+        private DecorationsPaneView m_decorationsPane;
         private IPlacematViewModel m_placematViewModel;
 
         /// <summary>
-        /// A pane given here replaces the serialized one (the screen builder makes the pane
-        /// separately).
+        /// The screen builder makes the decorations pane separately and hands it over here.
         /// </summary>
-        public void Init(IPlacematViewModel placematViewModel, DecorationsPaneView decorationsPane = null)
+        public void Init(IPlacematViewModel placematViewModel, DecorationsPaneView decorationsPane)
         {
             m_placematViewModel = placematViewModel;
-            if (decorationsPane != null)
-            {
-                m_decorationsPane = decorationsPane;
-            }
-
+            m_decorationsPane = decorationsPane;
             RefreshMissionsBadge();
         }
 

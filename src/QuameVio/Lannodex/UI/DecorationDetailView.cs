@@ -71,7 +71,7 @@ namespace QuameVio.Lannodex
 
         /// <summary>
         /// A short balance charges nothing and leaves the view open; otherwise the price is paid,
-        /// saved, the purchase is raised and the view closes.
+        /// the view closes, the purchase is raised, and then all is saved.
         /// </summary>
         private void HandleBuyClicked()
         {

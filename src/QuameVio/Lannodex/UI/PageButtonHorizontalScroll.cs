@@ -5,17 +5,14 @@ using UnityEngine.UI;
 namespace QuameVio.Lannodex
 {
     /// <summary>
-    /// A row of pages side by side, paged with a previous and a next button. Each page change
-    /// (from SetPage or the buttons) raises OnPageScrollChanged with the 0-based page index, and
-    /// slides the content to that page. The buttons do nothing while the component is disabled.
+    /// A row of pages, paged with a previous and a next button. Each page change (from SetPage or
+    /// the buttons) raises OnPageScrollChanged with the 0-based page index. The buttons do nothing
+    /// while the component is disabled.
     /// </summary>
     public class PageButtonHorizontalScroll : MonoBehaviour
     {
         [SerializeField] private Button m_previousButton;
         [SerializeField] private Button m_nextButton;
-        [SerializeField] private RectTransform m_content;
-        [SerializeField] private float m_pageWidth;
-        [SerializeField] private float m_scrollDuration = 0.25f;
 
         /// <summary>Number of pages; 0 means unknown, and then pages are not bounded above.</summary>
         [SerializeField] private int m_pageCount;
@@ -29,9 +26,6 @@ namespace QuameVio.Lannodex
         }
 
         private int m_pageIndex;
-        private float m_scrollStartX;
-        private float m_scrollElapsed;
-        private bool m_isScrolling;
 
         private void Awake()
         {
@@ -46,8 +40,8 @@ namespace QuameVio.Lannodex
         }
 
         /// <summary>
-        /// Page is 1-based; 0 and below mean the first page. Instant jumps the content there
-        /// instead of sliding.
+        /// Page is 1-based; 0 and below mean the first page. The pages have no art to slide, so
+        /// instant changes nothing.
         /// </summary>
         public void SetPage(int page, bool instant)
         {
@@ -60,50 +54,10 @@ namespace QuameVio.Lannodex
             m_pageIndex = index;
             RefreshButtons();
 
-            if (m_content != null)
-            {
-                if (instant)
-                {
-                    m_isScrolling = false;
-                    SetContentX(TargetX());
-                }
-                else
-                {
-                    m_scrollStartX = m_content.anchoredPosition.x;
-                    m_scrollElapsed = 0F;
-                    m_isScrolling = true;
-                }
-            }
-
             if (OnPageScrollChanged != null)
             {
                 OnPageScrollChanged(m_pageIndex);
             }
-        }
-
-        private void Update()
-        {
-            if (!m_isScrolling)
-            {
-                return;
-            }
-
-            m_scrollElapsed += Time.deltaTime;
-            float target = TargetX();
-            SetContentX(Interpolate.EaseOutQuad(m_scrollStartX, target - m_scrollStartX, m_scrollElapsed, m_scrollDuration));
-            m_isScrolling = m_scrollElapsed < m_scrollDuration;
-        }
-
-        private float TargetX()
-        {
-            return -m_pageIndex * m_pageWidth;
-        }
-
-        private void SetContentX(float x)
-        {
-            Vector2 position = m_content.anchoredPosition;
-            position.x = x;
-            m_content.anchoredPosition = position;
         }
 
         private void RefreshButtons()

@@ -36,9 +36,9 @@ namespace QuameVio.Lannodex
 		/// <summary>
 		/// Size of a placemat tile in the placemat's local units.
 		/// </summary>
-		public const float TileSize = 20F;
+		private const float TileSize = 20F;
 
-		public const string InventoryLocation = "INVENTORY";
+		private const string InventoryLocation = "INVENTORY";
 
 		public event Action<string> PropertyChanged;
 
