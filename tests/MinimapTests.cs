@@ -243,6 +243,24 @@ public class MinimapTests : IDisposable
 		Assert.Equal(new Rect(4, 0, 4, 4), TPackManager.GetSprite("prize_glow.png").rect);
 	}
 
+	[Fact]
+	public void SummerPreviewIsPlayedOnceSpringIsCompleted()
+	{
+		Application.version = "9.0";
+		GameWorld.Start();
+		GameWorld.Run(2f);
+		Assert.Equal("spring", Manager.GetActiveOrUpcomingEvent().ID);
+		Manager.CompleteCurrentEvent();
+		GameWorld.Run(3601f, 60f);
+		Assert.Equal("summerPreview", Manager.GetActiveOrUpcomingEvent().ID);
+
+		Child(GameWorld.Find<MinimapView>().transform, "m_playButton").GetComponent<Button>().onClick.Invoke();
+		GameWorld.Run(0.5f);
+
+		Assert.Equal("MinimapLevel", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		Assert.DoesNotContain(GameWorld.Log, line => line.Contains("Exception"));
+	}
+
 	static void AssertPrizeWindow(params string[] prizes)
 	{
 		Transform view = GameWorld.Find<MinimapView>().transform;
