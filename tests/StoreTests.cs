@@ -159,6 +159,26 @@ public class StoreTests
 		Assert.EndsWith("mysteryBox,bridge,treeSwing", SavedSeen());
 	}
 
+	[Fact]
+	public void UnlockSequenceOfAnItemWithoutLocationPlaysOnce()
+	{
+		GameWorld.Start();
+		var pane = Open();
+		Func<int> lockState = () => F<Animator>(Tile("goldenFountain"), "m_itemAnimator").GetInteger("LockState");
+		Assert.Equal(2, lockState());
+		Assert.Equal("", pane.GetRecentlyUnlockedId("villageLocation"));
+
+		var scroll = F<PageButtonHorizontalScroll>(pane, "m_themeScroll");
+		Tap(B(scroll, "m_nextButton"));
+		GameWorld.Run(1f);
+		Tap(B(scroll, "m_previousButton"));
+		GameWorld.Run(1f);
+
+		Assert.Equal("Village", Text(pane, "m_themeTitle"));
+		Assert.NotEqual(2, lockState());
+		Assert.Equal("", pane.GetRecentlyUnlockedId("villageLocation"));
+	}
+
 	[Theory]
 	[InlineData("", "Mushroom Fields: mysteryBox,mushroomHouse,well")]
 	[InlineData("unchestable", "Mushroom Fields: mysteryBox,mushroomHouse")]
