@@ -415,7 +415,7 @@ public class SmurfsRequestService : MonoBehaviour
     /// </summary>
     private void SplitDecorationRequestSelection(List<DecorationData> decorationDataList, int smurfberryAmount, List<DecorationData> lessThanEqualToSmurfberryBorder, List<DecorationData> greaterThanSmurfberryBorder)
     {
-        var smurfberryPriceBorder = UnityEngine.Mathf.CeilToInt(smurfberryAmount * GameConstants.GetFloat("SMURF_DECOR_REQUEST_SMURFBERRY_PRICE_BORDER_MULTIPLIER"));
+        var smurfberryPriceBorder = (int)decimal.Ceiling(smurfberryAmount * (decimal)GameConstants.GetFloat("SMURF_DECOR_REQUEST_SMURFBERRY_PRICE_BORDER_MULTIPLIER"));
         foreach (var decorationData in decorationDataList)
         {
             if (decorationData.price <= smurfberryPriceBorder)

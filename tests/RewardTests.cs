@@ -179,12 +179,15 @@ public class RewardTests
 	}
 
 	[Theory]
-	[InlineData(32, "pinkHouse")]
-	[InlineData(33, "mushroomHouse")]
-	public void ThePriceBorderIsTheBalanceTimesTheMultiplierRoundedUp(int berries, string decor)
+	[InlineData(25, 30, "mushroomHouse")]
+	[InlineData(25, 31, "flowerBed")]
+	[InlineData(33, 40, "mushroomHouse")]
+	public void ThePriceBorderIsTheBalanceTimesTheMultiplierRoundedUp(int berries, int price, string decor)
 	{
-		// the pricier group; its decorations of the current location first, then of the theme
+		// the pricier group; its decorations of the current location (flowerBed alone) first, then of the theme
 		Ready("SMURF_DECOR_REQUEST_SMURFBERRY_PRICE_CHANCE_VALUE:-1").smurfberries = berries;
+		SmurfDatabase.Instance.decorations.Find(d => d.id == "pinkHouse").isRequestable = false;
+		SmurfDatabase.Instance.decorations.Find(d => d.id == "flowerBed").price = price;
 		Assert.True(Requests.TryRunSmurfDecorationRequest(out _, out _, out string requested));
 		Assert.Equal(decor, requested);
 	}
