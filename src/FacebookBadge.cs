@@ -40,19 +40,19 @@ public class FacebookBadge : MonoBehaviour
 
     private void Start()
     {
-        // DON'T show Fb badge when app starts offline.
-        if (Application.internetReachability == NetworkReachability.NotReachable)
-        {
-            // Only hides the badge; Start still subscribes and setup still runs.
-            gameObject.SetActive(false);
-        }
-
         SceneManager.sceneLoaded += OnSceneLoaded;
 
         if (GameConstants.ConstantsLoaded)
             Setup();
         else
             GameConstants.ConstantsLoadedEvent += Setup;
+
+        // DON'T show Fb badge when app starts offline.
+        if (Application.internetReachability == NetworkReachability.NotReachable)
+        {
+            // Only hides the badge, after Start has subscribed and started setup.
+            gameObject.SetActive(false);
+        }
     }
 
     private void Setup()

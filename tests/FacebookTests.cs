@@ -105,6 +105,27 @@ public class FacebookTests
 		Assert.True(GameWorld.Log.FindIndex(failed, line => line.Contains("logged out")) > failed);
 	}
 
+	[Fact]
+	public void ABadgeThatStartedOfflineLetsALaterLoginBeRewarded()
+	{
+		SmurfsPlayerData player = StartAdult("fb-42");
+		EnginePlayer.ClearWorld();
+		Application.internetReachability = NetworkReachability.NotReachable;
+		new GameObject("Preloader").AddComponent<Preloader>();
+		GameWorld.Run(1f);
+		player = SmurfsSaveService.Instance.playerData;
+		Assert.False(Badge().gameObject.activeSelf);
+		int coins = player.coins;
+
+		Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+		GameWorld.ReloadCollection();
+		TapBadge();
+
+		Assert.Equal(coins + GameConstants.GetInt("FACEBOOK_CONNECT_REWARD2"), player.coins);
+		Assert.DoesNotContain(GameWorld.Log, line => line.Contains("Exception"));
+		Assert.False(LoadingScreen.isLoading);
+	}
+
 	[Theory]
 	[InlineData("offline")]
 	[InlineData("id saved")]
