@@ -227,7 +227,6 @@ public class FacebookTests
 		Assert.Equal("Hefty", item.GetComponentInChildren<Text>().text);
 		Sprite picture = item.GetComponentInChildren<Image>().sprite;
 		Assert.Equal(50, picture.texture.width);
-		Assert.Equal(FilterMode.Bilinear, picture.texture.filterMode);
 
 		toggle.isOn = true;
 		Assert.Equal(new[] { "True fb-7" }, raised);

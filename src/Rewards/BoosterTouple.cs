@@ -52,10 +52,5 @@ namespace QuameVio.ExampleProject
 		{
 			return (BoosterTouple)MemberwiseClone();
 		}
-
-		public override string ToString()
-		{
-			return "[BoosterTouple: " + booster + (isQuantityRandom ? " " + minQuantity + "-" + maxQuantity : " x" + quantity) + (string.IsNullOrEmpty(NPCID) ? "" : " " + NPCID) + "]";
-		}
 	}
 }

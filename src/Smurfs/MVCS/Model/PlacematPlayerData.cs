@@ -12,23 +12,11 @@ namespace Smurfs.MVCS.Model
 	{
 		public NpcPlacematData[] npcs = new NpcPlacematData[0];
 
-		public event Action NpcsChanged;
-
-		/// <summary>
-		/// Assign a new array to tell the listeners; changing the array in place tells nobody.
-		/// </summary>
 		[JsonIgnore]
 		public NpcPlacematData[] Npcs
 		{
 			get { return npcs; }
-			set
-			{
-				npcs = value;
-				if (NpcsChanged != null)
-				{
-					NpcsChanged();
-				}
-			}
+			set { npcs = value; }
 		}
 	}
 }
