@@ -183,6 +183,10 @@ public class DecorationItemsLocationGroupView : MonoBehaviour
     {
         return m_focusDecorItem;
     }
+    public string GetLocationId()
+    {
+        return m_locationId;
+    }
 
     public void RefreshView()
     {

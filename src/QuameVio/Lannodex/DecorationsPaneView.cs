@@ -345,7 +345,7 @@ namespace QuameVio.Lannodex
                 {
                     if (viewWithFocusItem != null)
                     {
-                        ClearRecentlyUnlockedId(string.IsNullOrEmpty(viewWithFocusItem.GetFocusItemData().decorationData.npcUnlockLocation) ? "villageLocation" : viewWithFocusItem.GetFocusItemData().decorationData.npcUnlockLocation);
+                        ClearRecentlyUnlockedId(viewWithFocusItem.GetLocationId());
                         viewWithFocusItem.RemoveRecentlyUnlockedFlag();
                     }
 
@@ -400,7 +400,7 @@ namespace QuameVio.Lannodex
                 var itemView = viewWithFocusItem.GetFocusItemView();
                 CenterOnItem(itemView.transform);
                 itemView.ShowUnlockSequence();
-                ClearRecentlyUnlockedId(string.IsNullOrEmpty(viewWithFocusItem.GetFocusItemData().decorationData.npcUnlockLocation) ? "villageLocation" : viewWithFocusItem.GetFocusItemData().decorationData.npcUnlockLocation);
+                ClearRecentlyUnlockedId(viewWithFocusItem.GetLocationId());
                 StartCoroutine(DelayScrollActivation());
             }
 
