@@ -58,6 +58,8 @@ public class DecorationItemsLocationGroupView : MonoBehaviour
 
         m_decorationItems = new List<NpcItemView>();
         m_hasComingsoon = false;
+        m_focusDecorItem = null;
+        m_focusDecorItemData = null;
 
         for (int i = 0; i < sortedList.Count; i++)
         {

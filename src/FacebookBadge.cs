@@ -88,15 +88,14 @@ public class FacebookBadge : MonoBehaviour
 
     public void OnLoginClicked()
     {
-        if (!FbService.instance.IsInitialized)
+        // The flow controller is created only at the end of SetupCR.
+        if (!FbService.instance.IsInitialized || m_facebookLoginFlowController == null)
             return;
 
         Scene currentScene = SceneManager.GetActiveScene();
         // Event name is the lowercased active scene name plus "_fbConnect".
         Sony.Analytics.Basic_Event(currentScene.name.ToLower() + "_fbConnect");
         BindCallbacksAndLock();
-        // OnLoginClicked assumes setup has finished, since the flow controller is created only at
-        // the end of SetupCR.
         m_facebookLoginFlowController.StartFlow();
         Button button = GetComponentInChildren<Button>();
         if (button)
@@ -152,6 +151,10 @@ public class FacebookBadge : MonoBehaviour
     private void OnSceneLoaded(UnityEngine.SceneManagement.Scene scene,
         UnityEngine.SceneManagement.LoadSceneMode mode)
     {
+        // A destroyed badge hears the one load that follows (the reload its login started), then stops listening.
+        if (m_isDestroyed)
+            SceneManager.sceneLoaded -= OnSceneLoaded;
+
         if (scene.name != "Collection")
         {
             return;
@@ -230,5 +233,6 @@ public class FacebookBadge : MonoBehaviour
     private void OnDestroy()
     {
         m_isDestroyed = true;
+        GameConstants.ConstantsLoadedEvent -= Setup;
     }
 }

@@ -58,6 +58,11 @@ public class RewardedAdFreeCoins : MonoBehaviour
 
 		Setup();
 	}
+
+	private void OnDestroy()
+	{
+		GameConstants.ConstantsLoadedEvent -= OnConstantsLoaded;
+	}
 	
 	private void Setup()
 	{
@@ -93,6 +98,12 @@ public class RewardedAdFreeCoins : MonoBehaviour
 
 	private void CheckToShowAdButton()
 	{
+		// No reward is set up, so there is nothing to watch for.
+		if(!m_isVideoAdsEnabled)
+		{
+			return;
+		}
+
 		// Don't show the video ad button if the player is COPPA
 		if(CoppaCompliance.IsMinor)
 		{

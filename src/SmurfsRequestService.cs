@@ -109,7 +109,7 @@ public class SmurfsRequestService : MonoBehaviour
             return false;
 
         currentTheme = CollectionLocationDatabase.Instance.GetThemeByLocationId(locationId);
-        if (!TryGetDecorationRequestFromDecorationList(m_saveService.playerData.CurrentCollectionLocationId, currentTheme, list, out requestDecorId))
+        if (!TryGetDecorationRequestFromDecorationList(locationId, currentTheme, list, out requestDecorId))
             return false;
 
         //success

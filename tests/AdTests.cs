@@ -7,6 +7,7 @@ using Newtonsoft.Json.Linq;
 using QuameVio.ExampleProject;
 using QuameVio.Lannodex;
 using QuameVio.Popups;
+using QuameVio.ServerService;
 using Sony;
 using UnityEngine;
 using UnityEngine.UI;
@@ -156,6 +157,17 @@ public class AdTests
 	}
 
 	[Fact]
+	public void WithoutTheMidnightResetCollectionViewsResetAfterTheTimer()
+	{
+		SmurfsPlayerData player = Start("RAD_RULES_COLLECTION.resetAtMidnight=false");
+		player.rvCollectionViews = 3;
+		player.rvLastViewTimeCollection = DateTimeOffset.Now.AddMinutes(-59);
+		Assert.False(Advertising.IsPlacementReady(AdLocation.COLLECTIONCOINS));
+		player.rvLastViewTimeCollection = DateTimeOffset.Now.AddMinutes(-61);
+		Assert.True(Advertising.IsPlacementReady(AdLocation.COLLECTIONCOINS));
+	}
+
+	[Fact]
 	public void AnInterstitialLoadsAfterEnoughPlaysAndCountsAView()
 	{
 		SmurfsPlayerData player = Start();
@@ -279,6 +291,23 @@ public class AdTests
 		Assert.Equal(1, player.rvCollectionViews);
 		GameWorld.Run(7f);
 		Assert.True(button.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void FreeCoinsStaysHiddenWhileNeitherRewardIsSetUp()
+	{
+		GameWorld.Start();
+		string path = PriorityDownloadManager.Instance.GetLocalPath("GameConstants.json");
+		JObject constants = JObject.Parse(File.ReadAllText(path));
+		constants["COLLECTION_AD_COINS_MIN_AMOUNT"] = 0;
+		constants["COLLECTION_AD_SMURFBERRIES_MAX_AMOUNT"] = 0;
+		File.WriteAllText(path, constants.ToString());
+		GameConstants.LoadFromFile(path);
+		GameWorld.ReloadCollection();
+		GameWorld.Run(6f);
+
+		Assert.True(Advertising.IsPlacementReady(AdLocation.COLLECTIONCOINS));
+		Assert.False(Field<Button>(GameWorld.Find<RewardedAdFreeCoins>(), "videoBtn").gameObject.activeSelf);
 	}
 
 	[Fact]

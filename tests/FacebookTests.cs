@@ -1,11 +1,13 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using Facebook.Unity;
 using Newtonsoft.Json.Linq;
 using QuameVio.Lannodex;
 using QuameVio.Popups;
 using QuameVio.ServerService;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -66,6 +68,19 @@ public class FacebookTests
 		Assert.Equal(coins + 100, saved.coins);
 		Assert.Equal("fb-42", saved.facebookId);
 		Assert.True(saved.earnedFacebookIncent);
+	}
+
+	[Fact]
+	public void ABadgeStopsListeningForScenesOnceDestroyed()
+	{
+		StartAdult("fb-42");
+		TapBadge();
+		GameWorld.ReloadCollection();
+		GameWorld.ReloadCollection();
+
+		var listeners = (System.Delegate)typeof(SceneManager).GetField("sceneLoaded", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		Assert.Single(listeners.GetInvocationList(), listener => listener.Target is FacebookBadge);
+		Assert.True(SmurfsSaveService.Instance.playerData.earnedFacebookIncent);
 	}
 
 	[Fact]

@@ -207,6 +207,20 @@ public class MinimapTests : IDisposable
 		Assert.Equal("e", Manager.GetActiveOrUpcomingEvent().ID);
 	}
 
+	[Fact]
+	public void AnEventWithoutFilesToDownloadStillGetsItsLevelFiles()
+	{
+		MinimapEventData e = Event("e");
+		e.filesToDownload = null;
+		e.levelsFileList = new[] { "e_levels.json" };
+		File.WriteAllText(Path.Combine(MakeCdn(e), "e_levels.json"), "{}");
+		GameWorld.Start();
+		GameWorld.Run(2f);
+
+		Assert.NotEmpty(Downloaded("e_levels.json"));
+		Assert.Equal("e", Manager.GetActiveOrUpcomingEvent()?.ID);
+	}
+
 	[Theory]
 	[InlineData("Hefty,goldenFountain", null, "Hefty")]
 	[InlineData("Hefty,goldenFountain", "Hefty", "goldenFountain")]

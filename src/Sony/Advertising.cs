@@ -98,9 +98,8 @@ namespace Sony {
 			}
 
 			if(placement == AdLocation.COLLECTIONCOINS) {
-				// The timed collection reset also depends on collectionResetsAtMidnight. With a
-				// timer of 60 and a last view at 10:00, views reset after 11:00.
-				if(rewardedAdRules.collectionResetsAtMidnight && PlayerData.rvLastViewTimeCollection.AddMinutes((double)rewardedAdRules.collectionTimer) < DateTimeOffset.Now) {
+				// With a timer of 60 and a last view at 10:00, views reset after 11:00.
+				if(PlayerData.rvLastViewTimeCollection.AddMinutes((double)rewardedAdRules.collectionTimer) < DateTimeOffset.Now) {
 					PlayerData.rvCollectionViews = 0;
 				}
 

@@ -284,10 +284,10 @@ namespace QuameVio.Lannodex
 			var newPosition 			= (Vector2) canvas.worldCamera.ScreenToWorldPoint( eventData.position );
 			var positionDelta 			= ViewModel.ScalerParent.localScale;
 
-			// With a zero scaler scale, dividing by it would not give a usable position, so this
-			// branch assigns the anchored position directly. Otherwise the world position from the
+			// The anchored position is the world position divided by the scaler scale; with a zero
+			// scale that division would not give a usable position, so the world position from the
 			// camera is used as it is.
-			if ( positionDelta.x.Equals ( 0F ) )
+			if ( !positionDelta.x.Equals ( 0F ) )
 			{
 				// Apply new location
 				rectTransform.anchoredPosition 		= newPosition / ViewModel.ScalerParent.localScale.x;
@@ -468,7 +468,7 @@ namespace QuameVio.Lannodex
 			if ( !isDragging && !eventData.dragging && Time.time < m_tapEndTime && !m_storeButton.gameObject.activeSelf )
 			{
 				// We can't touch any smurfs while there are multiple touches happening on the screen.
-				if ( Input.touchCount != 1 )
+				if ( Input.touchCount > 1 )
 					return;
 				
 				// show storage button

@@ -582,16 +582,18 @@ namespace QuameVio.MinimapEvent
 			var fileUrl = string.Empty;
 			fileUrl = "file://";
 
-			string imageDownloadUrl = fileUrl + m_downloadManager.GetLocalPath (atlasName + ".png");
-			string dataDownloadUrl = fileUrl + m_downloadManager.GetLocalPath (atlasName + ".txt");
+			string imagePath = m_downloadManager.GetLocalPath (atlasName + ".png");
+			string dataPath = m_downloadManager.GetLocalPath (atlasName + ".txt");
+			string imageDownloadUrl = fileUrl + imagePath;
+			string dataDownloadUrl = fileUrl + dataPath;
 
-			if (!string.IsNullOrEmpty (imageDownloadUrl) && !string.IsNullOrEmpty (dataDownloadUrl)) {
+			if (!string.IsNullOrEmpty (imagePath) && !string.IsNullOrEmpty (dataPath)) {
 
 				WWW wwwObject = new WWW (imageDownloadUrl);
 
 				yield return wwwObject;
 
-				Texture atlasImage = new Texture ();
+				Texture atlasImage = null;
 				string atlasData = string.Empty;
 
 				if (string.IsNullOrEmpty (wwwObject.error)) {
@@ -701,15 +703,21 @@ namespace QuameVio.MinimapEvent
 				}
 			}
 
-            foreach (var downloadFilePair in activeEvent.filesToDownload)
+            if (activeEvent.filesToDownload != null)
             {
-                var downloadFile = downloadFilePair.Value;
-                var cdnRequest = new CdnRequest(downloadFile, Priority.Normal);
+                foreach (var downloadFilePair in activeEvent.filesToDownload)
+                {
+                    var downloadFile = downloadFilePair.Value;
+                    var cdnRequest = new CdnRequest(downloadFile, Priority.Normal);
+                }
             }
 
-            foreach(var levelFile in activeEvent.levelsFileList)
+            if (activeEvent.levelsFileList != null)
             {
-                var cdnRequest = new CdnRequest(levelFile, Priority.Normal);
+                foreach(var levelFile in activeEvent.levelsFileList)
+                {
+                    var cdnRequest = new CdnRequest(levelFile, Priority.Normal);
+                }
             }
 		}
 
