@@ -144,13 +144,13 @@ public class RewardSystemService : MonoBehaviour
 		// with a HeartService loads.
 		m_heartService = FindObjectOfType<HeartService>();
 
-		bool success = TryLoadRewardDatabaseFromCDN();
+		TryLoadRewardDatabaseFromCDN();
 
 		// The handler is added on every Init call, so calling Init twice adds it twice.
 		SceneManager.sceneLoaded += SceneManagerOnSceneLoaded;
 	}
 
-	private void SceneManagerOnSceneLoaded(Scene sceneObject, LoadSceneMode arg1)
+	private void SceneManagerOnSceneLoaded(Scene sceneObject, LoadSceneMode loadSceneMode)
 	{
 		// try to update heart service with actual instance of newly loaded scene
 		// RewardSystemService doesn't know about heart service when loading early in PreloadScene
@@ -316,8 +316,8 @@ public class RewardSystemService : MonoBehaviour
 		{
 			// The integer Range excludes its upper bound, so the index always falls inside the
 			// array.
-			int         maxBoosterTypeIdx = UnityEngine.Random.Range( 0,  m_boosterTypePool.Length );
-			BoosterType boosterType       = m_boosterTypePool[maxBoosterTypeIdx];
+			int         boosterTypeIdx = UnityEngine.Random.Range( 0,  m_boosterTypePool.Length );
+			BoosterType boosterType    = m_boosterTypePool[boosterTypeIdx];
 
 			if(s_heftyRewardsTable.ContainsKey(boosterType))
 			{
@@ -358,12 +358,12 @@ public class RewardSystemService : MonoBehaviour
 	
 		if (chestType == ChestType.Wood)
 		{
-			BoosterTouple band = new BoosterTouple();
-			band.booster = BoosterType.CoinsSingle;
-			band.isQuantityRandom = true;
-			band.minQuantity = 25;
-			band.maxQuantity = 50;
-			data.boosters.Add(band);
+			BoosterTouple coins = new BoosterTouple();
+			coins.booster = BoosterType.CoinsSingle;
+			coins.isQuantityRandom = true;
+			coins.minQuantity = 25;
+			coins.maxQuantity = 50;
+			data.boosters.Add(coins);
 
 			BoosterTouple berry = new BoosterTouple();
 			berry.booster = BoosterType.SmurfberrySingle;
@@ -374,12 +374,12 @@ public class RewardSystemService : MonoBehaviour
 		}
 		else if (chestType == ChestType.Silver)
 		{
-			BoosterTouple band = new BoosterTouple();
-			band.booster = BoosterType.CoinsSingle;
-			band.isQuantityRandom = true;
-			band.minQuantity = 51;
-			band.maxQuantity = 100;
-			data.boosters.Add(band);
+			BoosterTouple coins = new BoosterTouple();
+			coins.booster = BoosterType.CoinsSingle;
+			coins.isQuantityRandom = true;
+			coins.minQuantity = 51;
+			coins.maxQuantity = 100;
+			data.boosters.Add(coins);
 
 			BoosterTouple berry = new BoosterTouple();
 			berry.booster = BoosterType.SmurfberrySingle;
@@ -390,12 +390,12 @@ public class RewardSystemService : MonoBehaviour
 		}
 		else if (chestType == ChestType.Gold)
 		{
-			BoosterTouple band = new BoosterTouple();
-			band.booster = BoosterType.CoinsSingle;
-			band.isQuantityRandom = true;
-			band.minQuantity = 101;
-			band.maxQuantity = 150;
-			data.boosters.Add(band);
+			BoosterTouple coins = new BoosterTouple();
+			coins.booster = BoosterType.CoinsSingle;
+			coins.isQuantityRandom = true;
+			coins.minQuantity = 101;
+			coins.maxQuantity = 150;
+			data.boosters.Add(coins);
 
 			BoosterTouple berry = new BoosterTouple();
 			berry.booster = BoosterType.SmurfberrySingle;
@@ -406,15 +406,15 @@ public class RewardSystemService : MonoBehaviour
 		}
 		else if (chestType == ChestType.Jeweled)
 		{
-			BoosterTouple band = new BoosterTouple();
-			band.booster = BoosterType.StarShower;
-			band.quantity = 3;
-			data.boosters.Add(band);
+			BoosterTouple starShower = new BoosterTouple();
+			starShower.booster = BoosterType.StarShower;
+			starShower.quantity = 3;
+			data.boosters.Add(starShower);
 
-			BoosterTouple blue = new BoosterTouple();
-			blue.booster = BoosterType.UnlimitedHearts;
-			blue.quantity = 1;
-			data.boosters.Add(blue);
+			BoosterTouple unlimitedHearts = new BoosterTouple();
+			unlimitedHearts.booster = BoosterType.UnlimitedHearts;
+			unlimitedHearts.quantity = 1;
+			data.boosters.Add(unlimitedHearts);
 
 			BoosterTouple berry = new BoosterTouple();
 			berry.booster = BoosterType.SmurfberrySingle;
@@ -425,20 +425,20 @@ public class RewardSystemService : MonoBehaviour
 		}
 		else if (chestType == ChestType.Rainbow)
 		{
-			BoosterTouple band = new BoosterTouple();
-			band.booster = BoosterType.CoinsSingle;
-			band.isQuantityRandom = false;
-			band.quantity = 100;
-			data.boosters.Add(band);
+			BoosterTouple coins = new BoosterTouple();
+			coins.booster = BoosterType.CoinsSingle;
+			coins.isQuantityRandom = false;
+			coins.quantity = 100;
+			data.boosters.Add(coins);
 		}
 		else
 		{
 			// Any other chest type, hefty or None included, falls back to a single coin.
-			BoosterTouple band = new BoosterTouple();
-			band.booster = BoosterType.CoinsSingle;
-			band.quantity = 1;
+			BoosterTouple coins = new BoosterTouple();
+			coins.booster = BoosterType.CoinsSingle;
+			coins.quantity = 1;
 
-			data.boosters.Add(band);
+			data.boosters.Add(coins);
 		}
 		
 		// Rolling here picks concrete quantities from the random ranges above.

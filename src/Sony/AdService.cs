@@ -199,7 +199,7 @@ namespace Sony {
 		/// onRewardedAdLoaded is never assigned in this class, so the null checks here and in
 		/// OnVideoLoaded skip the callback.
 		/// </summary>
-		void OnVideoFailed(string failMsg1, string failMsg2) {
+		void OnVideoFailed(string adUnitId, string error) {
 			SonyLog.Log(this, "Video failed to load.");
 			IsRewardedAdLoading = false;
 			if(onRewardedAdLoaded != null) {
@@ -229,7 +229,7 @@ namespace Sony {
 		/// The reward event can arrive before the close event, so the result is stored until
 		/// OnVideoClosed reports it.
 		/// </summary>
-		void OnVideoCompleted(string rewardData1, string rewardData2, float rewardData3) {
+		void OnVideoCompleted(string adUnitId, string label, float amount) {
 			SonyLog.Log(this, "Video completed.");
 			didWatchVideo = true;
 		}

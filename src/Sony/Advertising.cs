@@ -99,7 +99,7 @@ namespace Sony {
 
 			if(placement == AdLocation.COLLECTIONCOINS) {
 				// With a timer of 60 and a last view at 10:00, views reset after 11:00.
-				if(PlayerData.rvLastViewTimeCollection.AddMinutes((double)rewardedAdRules.collectionTimer) < DateTimeOffset.Now) {
+				if(PlayerData.rvLastViewTimeCollection.AddMinutes(rewardedAdRules.collectionTimer) < DateTimeOffset.Now) {
 					PlayerData.rvCollectionViews = 0;
 				}
 
@@ -124,11 +124,11 @@ namespace Sony {
 					return false;
 				}
 
-				DateTimeOffset videosSinceDay = PlayerData.rvLastViewTime;
+				DateTimeOffset lastViewTime = PlayerData.rvLastViewTime;
 				int adViews;
 				// The daily count resets here, and the cleared count is saved only on the next
 				// save.
-				if(videosSinceDay.Date == DateTimeOffset.Now.Date) {
+				if(lastViewTime.Date == DateTimeOffset.Now.Date) {
 					adViews = PlayerData.rvViewsToday;
 				}
 				else {
@@ -143,7 +143,7 @@ namespace Sony {
 
 				// With sharedTimer 30 and the last view at 12:00, a load is blocked until just
 				// after 12:30.
-				if(DateTimeOffset.Now <= PlayerData.rvLastViewTime.AddMinutes((double)rewardedAdRules.sharedTimer)) {
+				if(DateTimeOffset.Now <= PlayerData.rvLastViewTime.AddMinutes(rewardedAdRules.sharedTimer)) {
 					SonyLog.Log(instance, "Rewarded Ad load aborted: Cooldown not yet completed.");
 					return false;
 				}
@@ -511,8 +511,8 @@ namespace Sony {
 				}
 				
 				if(resourceInUse != string.Empty) {
-					rewardedAdRules.collectionTimer = Convert.ToInt32(resources.GetResourceAttribute<int>(resourceInUse, "cadence", 60));
-					rewardedAdRules.collectionMaxViews = Convert.ToInt32(resources.GetResourceAttribute<int>(resourceInUse, "maxViews", 0));
+					rewardedAdRules.collectionTimer = resources.GetResourceAttribute<int>(resourceInUse, "cadence", 60);
+					rewardedAdRules.collectionMaxViews = resources.GetResourceAttribute<int>(resourceInUse, "maxViews", 0);
 					rewardedAdRules.collectionResetsAtMidnight = Convert.ToBoolean(resources.GetResourceAttribute(resourceInUse, "resetAtMidnight", "false"));
 				}
 				else {

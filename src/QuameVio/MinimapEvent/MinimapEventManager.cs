@@ -43,7 +43,7 @@ namespace QuameVio.MinimapEvent
         public static void CreateInstance(SmurfsSaveService saveService, IPriorityDownloadManager downloadManager)
 		{
 			var prefab = Resources.Load<MinimapEventManager>("MinimapEventManager");
-			MinimapEventManager instance = GameObject.Instantiate(prefab) as MinimapEventManager;
+			MinimapEventManager instance = GameObject.Instantiate(prefab);
             instance.Init(saveService, downloadManager);
 			Instance = instance;
 			// Kept across scene loads, like the other services, so its downloads go on.
@@ -579,8 +579,7 @@ namespace QuameVio.MinimapEvent
 		/// </summary>
 		IEnumerator DownloadAtlas(string atlasName)
 		{
-			var fileUrl = string.Empty;
-			fileUrl = "file://";
+			var fileUrl = "file://";
 
 			string imagePath = m_downloadManager.GetLocalPath (atlasName + ".png");
 			string dataPath = m_downloadManager.GetLocalPath (atlasName + ".txt");
