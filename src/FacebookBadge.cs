@@ -95,26 +95,26 @@ public class FacebookBadge : MonoBehaviour
         Scene currentScene = SceneManager.GetActiveScene();
         // Event name is the lowercased active scene name plus "_fbConnect".
         Sony.Analytics.Basic_Event(currentScene.name.ToLower() + "_fbConnect");
-        BindCallbacksAndLock();
+        BindCallbacks();
         m_facebookLoginFlowController.StartFlow();
         Button button = GetComponentInChildren<Button>();
         if (button)
             button.interactable = false;
     }
 
-    private void BindCallbacksAndLock()
+    private void BindCallbacks()
     {
         m_facebookLoginFlowController.FinishEvent += OnFacebookLoginFlowEnd;
     }
 
-    private void UnbindCallbacksAndUnlock()
+    private void UnbindCallbacks()
     {
         m_facebookLoginFlowController.FinishEvent -= OnFacebookLoginFlowEnd;
     }
 
     private void OnFacebookLoginFlowEnd(FacebookLoginFlowController controller)
     {
-        UnbindCallbacksAndUnlock();
+        UnbindCallbacks();
         if (controller.isFacebookLoginSuccessful)
         {
             m_loadedNewScene = false;
@@ -133,7 +133,7 @@ public class FacebookBadge : MonoBehaviour
 
     private void HandleLoginReward()
     {
-        UnbindCallbacksAndUnlock();
+        UnbindCallbacks();
         // earnedFacebookIncent makes the reward one-time; it is set and saved before the coins are
         // granted.
         if (SaveService == null || SaveService.playerData == null || SaveService.playerData.earnedFacebookIncent)

@@ -271,11 +271,11 @@ public class SmurfsRequestService : MonoBehaviour
                     // A smurf found on another location is moved to the current location and
                     // saved, so the forced request appears where the player is.
                     int index = System.Array.FindIndex(m_saveService.playerData.placematPositions.npcs, x => x.npcId == selectedSmurfId);
-                    NpcPlacematData npcPractice = m_saveService.playerData.placematPositions.npcs[index];
-                    npcPractice.location = m_saveService.playerData.CurrentCollectionLocationId;
+                    NpcPlacematData selectedNpc = m_saveService.playerData.placematPositions.npcs[index];
+                    selectedNpc.location = m_saveService.playerData.CurrentCollectionLocationId;
                     // (25, 13) places the smurf at the last row and middle column.
-                    npcPractice.tilePosition = new int2(25, 13); // (25, 13) position guarantees placing npc smurf at the last row and the middle column
-                    m_saveService.playerData.placematPositions.npcs[index] = npcPractice;
+                    selectedNpc.tilePosition = new int2(25, 13); // (25, 13) position guarantees placing npc smurf at the last row and the middle column
+                    m_saveService.playerData.placematPositions.npcs[index] = selectedNpc;
 
                     m_saveService.Save();
                     return;

@@ -282,12 +282,12 @@ namespace QuameVio.Lannodex
 
 			var canvas = m_animController.clickTarget.canvas;
 			var newPosition 			= (Vector2) canvas.worldCamera.ScreenToWorldPoint( eventData.position );
-			var positionDelta 			= ViewModel.ScalerParent.localScale;
+			var scalerScale 			= ViewModel.ScalerParent.localScale;
 
 			// The anchored position is the world position divided by the scaler scale; with a zero
 			// scale that division would not give a usable position, so the world position from the
 			// camera is used as it is.
-			if ( !positionDelta.x.Equals ( 0F ) )
+			if ( !scalerScale.x.Equals ( 0F ) )
 			{
 				// Apply new location
 				rectTransform.anchoredPosition 		= newPosition / ViewModel.ScalerParent.localScale.x;
@@ -357,7 +357,7 @@ namespace QuameVio.Lannodex
 			if ( SmurfsRequestService.Instance.HasFulfilledSmurfDecorRequest( ViewModel.UniqueNpcId ) )
 			{
 				// give coins for request
-				var decorData = ( DecorationData )null;
+				DecorationData decorData = null;
 				if ( m_mivilinDatabase.TryGetDecorationData( ViewModel.DecorationRequest, out decorData ) )
 				{
 					SmurfInventory.AddCoins( decorData.coinBonus, CoinEffector.SMURFREQUESTFILLED, null, true, m_requestGraphicContainer.TransformPoint( Vector3.zero ) );
@@ -559,8 +559,7 @@ namespace QuameVio.Lannodex
 		{
 			ViewModel.IsPickedUp = true;
 
-			var newScale = Vector3.zero;
-			m_targetBlobShadowScale = newScale;
+			m_targetBlobShadowScale = Vector3.zero;
 
 			if ( m_animController.ArtScalerRoot != null )
 			{
@@ -574,8 +573,7 @@ namespace QuameVio.Lannodex
 			if ( m_animController == null )
 				return;
 
-			var newScale = m_originalBlobScale;
-			m_targetBlobShadowScale = newScale;
+			m_targetBlobShadowScale = m_originalBlobScale;
 
 			if ( m_animController != null && m_animController.ArtScalerRoot != null )
 			{
