@@ -53,7 +53,6 @@ public class DecorationItemsLocationGroupView : MonoBehaviour
 
         string recentlyUnlockedId = m_decorationPanelView.GetRecentlyUnlockedId(locationId);
 
-        bool isShowingStoreFtue = !string.IsNullOrEmpty(ftueDecorId);
         bool hasFtue = !string.IsNullOrEmpty(ftueDecorId);
 
         m_decorationItems = new List<NpcItemView>();
@@ -84,7 +83,6 @@ public class DecorationItemsLocationGroupView : MonoBehaviour
                 m_hasComingsoon = true;
             
 
-            DecorationsPaneView.DecorationItemData tempDecorationItemData = sortedList[i];
             NpcItemView tempItemView = Instantiate(m_npcItemView, Vector3.zero, Quaternion.identity, m_container);
             tempItemView.transform.localPosition = Vector3.zero;
 
@@ -113,7 +111,7 @@ public class DecorationItemsLocationGroupView : MonoBehaviour
             // apply.
             if (sortedList[i].decorationId == ftueDecorId)
             {
-                if (isShowingStoreFtue)
+                if (hasFtue)
                 { 
                     m_focusDecorItem = tempItemView;
                     m_focusDecorItemData = sortedList[i];

@@ -153,7 +153,6 @@ namespace QuameVio.Lannodex
 
             // Converts the real card's world position into the fake parent's parent space, so that
             // setting localPosition puts the overlay exactly on the card.
-            Transform originalParent = m_fakePinkHouseParent.parent;
             var pos = m_itemViewFtue.transform.TransformPoint(Vector3.zero);
             pos = m_fakePinkHouseParent.transform.parent.InverseTransformPoint(pos);
 
@@ -302,7 +301,6 @@ namespace QuameVio.Lannodex
             ActiveScrollView();
 
             var locationsInTheme = new HashSet<string>(CollectionLocationDatabase.Instance.GetLocationInTheme(m_currentTabLocationTheme));
-            string currentLocation = GetCurrentLocation();
 
             m_decorationItemsLocationGroups = new List<DecorationItemsLocationGroupView>();
             DecorationItemsLocationGroupView viewWithFocusItem = null;
@@ -632,7 +630,7 @@ namespace QuameVio.Lannodex
                 DecorationData decorData = allDecorations[i];
 
                 bool isBuyable = buyableDecorationIds.Contains(decorId);
-                bool isUnlocked = true;
+                bool isSeenByPlayer = true;
                 bool isStored = false;
                 int levelUnlock = allDecorations[i].levelUnlock;
                 bool isMysteryItem = allDecorations[i].isMysteryItem;
@@ -682,7 +680,7 @@ namespace QuameVio.Lannodex
                             m_unseenNpcCount[npcUnlockLocation]++;
 
                             m_recentlyUnlockedIdBasedOnLocations[npcUnlockLocation] = decorId;
-                            isUnlocked = false;
+                            isSeenByPlayer = false;
                         }
 
                         m_unlockedDecorationsList.Add(decorId);
@@ -730,7 +728,7 @@ namespace QuameVio.Lannodex
                         decorationData = decorData,
                         isBuyable = isBuyable,
                         npcItemPrice = npcItemPrice,
-                        isSeenByPlayer = isUnlocked,
+                        isSeenByPlayer = isSeenByPlayer,
                         unlockLevel = levelUnlock,
                         isMysteryItem = isMysteryItem,
                         isAvailable = isAvailable
@@ -793,10 +791,10 @@ namespace QuameVio.Lannodex
 
         public string GetRecentlyUnlockedId(string location)
         {
-            string key = string.Empty;
-            if (m_recentlyUnlockedIdBasedOnLocations.TryGetValue(location, out key))
+            string recentlyUnlockedId = string.Empty;
+            if (m_recentlyUnlockedIdBasedOnLocations.TryGetValue(location, out recentlyUnlockedId))
             {
-                return key;
+                return recentlyUnlockedId;
             }
 
             return string.Empty;
@@ -845,13 +843,11 @@ namespace QuameVio.Lannodex
             m_mivilinDb.TryGetDecorationData(itemData.decorationId, out DecorationData decData);
 
             const string INVENTORY_STRING = "INVENTORY";
-            string loc = INVENTORY_STRING;
-
             // Generating unique id for decorationId (purchase more than once)
             string npcId = decData.id + Guid.NewGuid().ToString().Substring(0, 10);
             // New purchases go to the inventory at position zero with wasPurchased set, which
             // feeds GetPurchaseCountForDecoration.
-            newNpcs[newNpcs.Length - 1] = new NpcPlacematData(npcId, decData.id, loc, new int2(0), true);
+            newNpcs[newNpcs.Length - 1] = new NpcPlacematData(npcId, decData.id, INVENTORY_STRING, new int2(0), true);
             npcs = newNpcs;
             // A new array is assigned rather than the old one being modified, so the model's
             // setter sees the change.
