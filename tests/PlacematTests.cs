@@ -15,7 +15,7 @@ public class PlacematTests
 {
 	static readonly PointerEventData Pointer = new PointerEventData { position = new Vector2(810, 1440), dragging = true };
 
-	static T F<T>(object owner, string field)
+	static T Field<T>(object owner, string field)
 	{
 		return (T)owner.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
 	}
@@ -59,7 +59,7 @@ public class PlacematTests
 
 	static bool StoreButtonShown(PlacematNpcView view)
 	{
-		return F<Button>(view, "m_storeButton").gameObject.activeSelf;
+		return Field<Button>(view, "m_storeButton").gameObject.activeSelf;
 	}
 
 	static int PickUpSounds()
@@ -80,12 +80,12 @@ public class PlacematTests
 
 		Transform houseShadow = Enumerable.Range(0, house.transform.childCount).Select(i => house.transform.GetChild(i)).First(c => c.name == "m_blobShadow");
 		Assert.Equal(Vector3.zero, houseShadow.localScale);
-		Assert.Null(F<RectTransform>(house, "m_blobShadow"));
-		Assert.NotNull(F<RectTransform>(papa, "m_blobShadow"));
-		Assert.True(F<GameObject>(smurfette, "m_landingSplashEffectObject").activeSelf);
-		Assert.False(F<GameObject>(papa, "m_landingSplashEffectObject").activeSelf);
+		Assert.Null(Field<RectTransform>(house, "m_blobShadow"));
+		Assert.NotNull(Field<RectTransform>(papa, "m_blobShadow"));
+		Assert.True(Field<GameObject>(smurfette, "m_landingSplashEffectObject").activeSelf);
+		Assert.False(Field<GameObject>(papa, "m_landingSplashEffectObject").activeSelf);
 
-		Transform animParent = F<Transform>(papa, "m_npcAnimParentTransform");
+		Transform animParent = Field<Transform>(papa, "m_npcAnimParentTransform");
 		for (int i = 0; i < 5 && papa.ViewModel.ExistingAnimController == null; i++)
 		{
 			GameWorld.Run(0.1f);
@@ -159,10 +159,10 @@ public class PlacematTests
 		Assert.False(StoreButtonShown(papa));
 		Assert.True(StoreButtonShown(view));
 
-		F<Button>(view, "m_storeButton").onClick.Invoke();
+		Field<Button>(view, "m_storeButton").onClick.Invoke();
 		Assert.Equal("Wave", anim.LastAnimation);
-		Assert.True(F<GameObject>(panes, "m_missionsBadge").activeSelf);
-		Assert.Equal("1", F<Text>(panes, "m_missionsBadgeText").text);
+		Assert.True(Field<GameObject>(panes, "m_missionsBadge").activeSelf);
+		Assert.Equal("1", Field<Text>(panes, "m_missionsBadgeText").text);
 		GameWorld.Run(1.4f);
 		Assert.InRange(view.transform.position.x, tab.x + 0.9f, tab.x + 1f);
 		Assert.InRange(view.transform.position.y, tab.y - 0.05f, tab.y + 0.05f);
@@ -182,7 +182,7 @@ public class PlacematTests
 		GameWorld.Start();
 		PlacematNpcView papa = View("PapaSmurf");
 		CollectNpcAnimController anim = papa.ViewModel.ExistingAnimController;
-		RectTransform shadow = F<RectTransform>(papa, "m_blobShadow");
+		RectTransform shadow = Field<RectTransform>(papa, "m_blobShadow");
 
 		Drag(papa, 5);
 		GameWorld.Run(0.5f);
@@ -225,7 +225,7 @@ public class PlacematTests
 		else if (when == "storing")
 		{
 			Tap(papa);
-			F<Button>(papa, "m_storeButton").onClick.Invoke();
+			Field<Button>(papa, "m_storeButton").onClick.Invoke();
 		}
 		else
 		{
@@ -245,10 +245,10 @@ public class PlacematTests
 		SmurfsRequestService.Instance.AddSmurfDecorRequest("PapaSmurf", "pinkHouse", "villageLocation");
 		GameWorld.ReloadCollection();
 		PlacematNpcView papa = View("PapaSmurf");
-		Button request = F<Button>(papa, "m_requestButton");
+		Button request = Field<Button>(papa, "m_requestButton");
 		Assert.True(request.gameObject.activeSelf);
-		Assert.Equal("NpcGraphic-pinkHouse", F<Transform>(papa, "m_requestGraphicContainer").GetChild(0).name);
-		Assert.False(F<GameObject>(papa, "m_fulfilledImage").activeSelf);
+		Assert.Equal("NpcGraphic-pinkHouse", Field<Transform>(papa, "m_requestGraphicContainer").GetChild(0).name);
+		Assert.False(Field<GameObject>(papa, "m_fulfilledImage").activeSelf);
 		int coins = player.coins;
 
 		request.onClick.Invoke();
@@ -258,8 +258,8 @@ public class PlacematTests
 		SmurfsRequestService.Instance.FulfillSmurfDecorRequest("PapaSmurf", "pinkHouse-1");
 		GameWorld.ReloadCollection();
 		papa = View("PapaSmurf");
-		request = F<Button>(papa, "m_requestButton");
-		Assert.True(F<GameObject>(papa, "m_fulfilledImage").activeSelf);
+		request = Field<Button>(papa, "m_requestButton");
+		Assert.True(Field<GameObject>(papa, "m_fulfilledImage").activeSelf);
 
 		request.onClick.Invoke();
 		request.onClick.Invoke();

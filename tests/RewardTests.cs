@@ -17,7 +17,7 @@ public class RewardTests
 	static RewardSystemService Rewards => RewardSystemService.Instance;
 	static SmurfsRequestService Requests => SmurfsRequestService.Instance;
 
-	static int Q(RewardData r, BoosterType type) => r.boosters.Where(b => b.booster == type).Sum(b => b.GetRolledQuantity());
+	static int Quantity(RewardData r, BoosterType type) => r.boosters.Where(b => b.booster == type).Sum(b => b.GetRolledQuantity());
 	static int NotHearts(RewardData r) => r.boosters.Where(b => b.booster != UnlimitedHearts).Sum(b => b.GetRolledQuantity());
 
 	// the downloaded constants with some values changed
@@ -52,11 +52,11 @@ public class RewardTests
 		{
 			// level 5: the 30-60 coins row or the berries + star row, not the level-20 row
 			RewardData wood = Rewards.GetRewardForChestType(5, ChestType.Wood);
-			Assert.True(Q(wood, CoinsSingle) is >= 30 and <= 60 || Q(wood, SmurfberrySingle) is >= 10 and <= 20 && Q(wood, StarShower) == 1);
+			Assert.True(Quantity(wood, CoinsSingle) is >= 30 and <= 60 || Quantity(wood, SmurfberrySingle) is >= 10 and <= 20 && Quantity(wood, StarShower) == 1);
 		}
 		RewardData silver = Rewards.GetRewardForChestType(5, ChestType.Silver);
-		Assert.InRange(Q(silver, CoinsSingle), 70, 110);
-		Assert.InRange(Q(silver, SuperFill), 1, 2);
+		Assert.InRange(Quantity(silver, CoinsSingle), 70, 110);
+		Assert.InRange(Quantity(silver, SuperFill), 1, 2);
 	}
 
 	[Theory]
@@ -74,7 +74,7 @@ public class RewardTests
 
 		for (int i = 0; i < 10; i++)
 		{
-			Assert.InRange(Q(Rewards.GetRewardForChestType(level, chest), CoinsSingle), minCoins, maxCoins);
+			Assert.InRange(Quantity(Rewards.GetRewardForChestType(level, chest), CoinsSingle), minCoins, maxCoins);
 		}
 	}
 
@@ -100,10 +100,10 @@ public class RewardTests
 		Assert.Equal("Wood Hefty1 Hefty1 Hefty2 Hefty2 Hefty3 Hefty3 Wood", string.Join(" ", new[] { 0, 1, 100, 101, 500, 501, 1000, 1001 }.Select(Rewards.GetChestTypeForHeftyRank)));
 		// hefty chests: random boosters, then unlimited-heart hours
 		Assert.Equal("6+9 5+5 4+2", string.Join(" ", new[] { 1, 101, 1000 }.Select(Rewards.GetRewardBasedOnRankForHeftysChallenge)
-			.Select(reward => NotHearts(reward) + "+" + Q(reward, UnlimitedHearts))));
+			.Select(reward => NotHearts(reward) + "+" + Quantity(reward, UnlimitedHearts))));
 		// other ranks take a database Wood row (never coins with berries, unlike the default)
 		RewardData wood = Rewards.GetRewardBasedOnRankForHeftysChallenge(2000);
-		Assert.False(Q(wood, CoinsSingle) > 0 && Q(wood, SmurfberrySingle) > 0);
+		Assert.False(Quantity(wood, CoinsSingle) > 0 && Quantity(wood, SmurfberrySingle) > 0);
 	}
 
 	[Theory]
@@ -118,7 +118,7 @@ public class RewardTests
 		reward.boosters.Add(new BoosterTouple(UnlimitedHearts, 3, null));
 		reward.boosters.Add(new BoosterTouple(ExtraHearts, 1, null));
 		reward.boosters.Add(new BoosterTouple(NPCUnlock, 1, "goldenFountain"));
-		int shown = Q(reward, CoinsSingle), superFill = Q(reward, SuperFill);
+		int shown = Quantity(reward, CoinsSingle), superFill = Quantity(reward, SuperFill);
 		int coins = player.coins, berries = player.smurfberries;
 
 		Rewards.UpdateRewardDataInInventory(reward, sequence);

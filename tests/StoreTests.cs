@@ -16,7 +16,7 @@ public class StoreTests
 {
 	private static readonly string[] Locations = { "villageLocation", "mushroomLocation", "forestLocation" };
 
-	private static T F<T>(object o, string name)
+	private static T Field<T>(object o, string name)
 	{
 		for (Type t = o.GetType(); ; t = t.BaseType)
 		{
@@ -25,13 +25,13 @@ public class StoreTests
 		}
 	}
 
-	private static Button B(object o, string field) => F<Button>(o, field);
+	private static Button ButtonField(object o, string field) => Field<Button>(o, field);
 
-	private static string Text(object o, string field) => F<Text>(o, field).text;
+	private static string Text(object o, string field) => Field<Text>(o, field).text;
 
 	private static bool On(Component c) => c.gameObject.activeSelf;
 
-	private static bool Active(object o, string field) { var f = F<object>(o, field); return (f as GameObject ?? ((Component)f).gameObject).activeSelf; }
+	private static bool Active(object o, string field) { var f = Field<object>(o, field); return (f as GameObject ?? ((Component)f).gameObject).activeSelf; }
 
 	/// <summary>A player's tap: only on a shown, interactable button.</summary>
 	private static void Tap(Button b)
@@ -45,13 +45,13 @@ public class StoreTests
 		p.placematPositions.npcs = p.placematPositions.npcs.Append(new NpcPlacematData(uniqueId, id, location, new int2(0), bought)).ToArray();
 	}
 
-	private static DecorationsPaneView Pane => F<DecorationsPaneView>(GameWorld.Find<CollectionPanesController>(), "m_decorationsPane");
+	private static DecorationsPaneView Pane => Field<DecorationsPaneView>(GameWorld.Find<CollectionPanesController>(), "m_decorationsPane");
 
-	private static DecorationDetailView Detail => F<DecorationDetailView>(Pane, "m_decorationDetailView");
+	private static DecorationDetailView Detail => Field<DecorationDetailView>(Pane, "m_decorationDetailView");
 
 	private static DecorationsPaneView Open(float seconds = 2f) // taps the tab: opens or closes the store
 	{
-		Tap(B(GameWorld.Find<CollectionPanesController>(), "m_decorationsTabButton"));
+		Tap(ButtonField(GameWorld.Find<CollectionPanesController>(), "m_decorationsTabButton"));
 		GameWorld.Run(seconds);
 		return Pane;
 	}
@@ -64,15 +64,15 @@ public class StoreTests
 		return found;
 	}
 
-	private static NpcItemView Tile(string id) => All<NpcItemView>(F<Transform>(Pane, "m_scrollParent")).Single(t => t.NpcData.id == id);
+	private static NpcItemView Tile(string id) => All<NpcItemView>(Field<Transform>(Pane, "m_scrollParent")).Single(t => t.NpcData.id == id);
 
-	private static void TapBuy(string id) { Tap(B(Tile(id), "m_buyButton")); }
+	private static void TapBuy(string id) { Tap(ButtonField(Tile(id), "m_buyButton")); }
 
 	private static DecorationsPaneView.DecorationItemData Item(string id) => Locations.SelectMany(Pane.GetDecorationsForLocation).Single(d => d.decorationId == id);
 
 	private static List<string> Groups()
 	{
-		return All<DecorationItemsLocationGroupView>(F<Transform>(Pane, "m_scrollParent"))
+		return All<DecorationItemsLocationGroupView>(Field<Transform>(Pane, "m_scrollParent"))
 			.Select(g => Text(g, "m_locationName") + ": " + string.Join(",", All<NpcItemView>(g.transform).Select(t => t.NpcData.id))).ToList();
 	}
 
@@ -146,15 +146,15 @@ public class StoreTests
 
 		Assert.Equal("Village", Text(pane, "m_themeTitle"));
 		Assert.Equal(new[] { "Village Square: goldenFountain,flowerBed,pinkHouse,statue", "Mushroom Fields: mysteryBox,mushroomHouse,well" }, Groups());
-		Func<string, int> lockState = id => F<Animator>(Tile(id), "m_itemAnimator").GetInteger("LockState");
+		Func<string, int> lockState = id => Field<Animator>(Tile(id), "m_itemAnimator").GetInteger("LockState");
 		Assert.Equal((2, 3), (lockState("mysteryBox"), lockState("flowerBed")));
 		Assert.Equal("pinkHouse,flowerBed,statue,lamp,goldenFountain,mushroomHouse,well,mysteryBox", SavedSeen());
 
-		var scroll = F<PageButtonHorizontalScroll>(pane, "m_themeScroll");
-		Tap(B(scroll, "m_nextButton"));
+		var scroll = Field<PageButtonHorizontalScroll>(pane, "m_themeScroll");
+		Tap(ButtonField(scroll, "m_nextButton"));
 		GameWorld.Run(1f);
 
-		Assert.Equal(("Forest", false), (Text(pane, "m_themeTitle"), B(scroll, "m_nextButton").interactable));
+		Assert.Equal(("Forest", false), (Text(pane, "m_themeTitle"), ButtonField(scroll, "m_nextButton").interactable));
 		Assert.Equal(new[] { "Forest Edge: treeSwing,bridge" }, Groups());
 		Assert.EndsWith("mysteryBox,bridge,treeSwing", SavedSeen());
 	}
@@ -164,14 +164,14 @@ public class StoreTests
 	{
 		GameWorld.Start();
 		var pane = Open();
-		Func<int> lockState = () => F<Animator>(Tile("goldenFountain"), "m_itemAnimator").GetInteger("LockState");
+		Func<int> lockState = () => Field<Animator>(Tile("goldenFountain"), "m_itemAnimator").GetInteger("LockState");
 		Assert.Equal(2, lockState());
 		Assert.Equal("", pane.GetRecentlyUnlockedId("villageLocation"));
 
-		var scroll = F<PageButtonHorizontalScroll>(pane, "m_themeScroll");
-		Tap(B(scroll, "m_nextButton"));
+		var scroll = Field<PageButtonHorizontalScroll>(pane, "m_themeScroll");
+		Tap(ButtonField(scroll, "m_nextButton"));
 		GameWorld.Run(1f);
-		Tap(B(scroll, "m_previousButton"));
+		Tap(ButtonField(scroll, "m_previousButton"));
 		GameWorld.Run(1f);
 
 		Assert.Equal("Village", Text(pane, "m_themeTitle"));
@@ -207,7 +207,7 @@ public class StoreTests
 
 		Open();
 
-		Func<string, Sprite> thumbnail = id => F<Image>(F<CollectNpcGraphicController>(Tile(id), "m_npcGraphicController"), "m_image").sprite;
+		Func<string, Sprite> thumbnail = id => Field<Image>(Field<CollectNpcGraphicController>(Tile(id), "m_npcGraphicController"), "m_image").sprite;
 		Assert.Null(thumbnail("flowerBed"));
 		camera.position = Vector3.zero;
 		GameWorld.Run(0.1f);
@@ -230,7 +230,7 @@ public class StoreTests
 
 		TapBuy("pinkHouse");
 		Assert.Equal(("Pink House", "40", true), (Text(Detail, "m_nameText"), Text(Detail, "m_priceText"), On(Detail)));
-		Tap(B(Detail, "m_buyButton"));
+		Tap(ButtonField(Detail, "m_buyButton"));
 
 		var copy = player.placematPositions.npcs.Last();
 		Assert.Equal((0, "pinkHouse", "INVENTORY", true, false), (player.smurfberries, copy.npcId, copy.location, copy.wasPurchased, On(Detail)));
@@ -239,9 +239,9 @@ public class StoreTests
 		Assert.Equal(new[] { "pinkHouse" }, placed);
 
 		TapBuy("flowerBed");
-		Tap(B(Detail, "m_buyButton"));
+		Tap(ButtonField(Detail, "m_buyButton"));
 		Assert.Equal((1, 0, true), (notEnough, player.smurfberries, On(Detail)));
-		Tap(B(Detail, "m_cancelButton"));
+		Tap(ButtonField(Detail, "m_cancelButton"));
 		Assert.False(On(Detail));
 
 		TapBuy("goldenFountain");
@@ -256,7 +256,7 @@ public class StoreTests
 		Open(0f);
 		Open();
 		Assert.Equal("Pink House||x1:-L---", Look(Tile("pinkHouse")));
-		Tap(B(Tile("pinkHouse"), "m_placeButton"));
+		Tap(ButtonField(Tile("pinkHouse"), "m_placeButton"));
 		Assert.Equal(new[] { "pinkHouse", "pinkHouse" }, placed);
 	}
 
@@ -268,7 +268,7 @@ public class StoreTests
 		Pane.ForceItemPurchase("treeSwing");
 		var pane = Open();
 
-		var fakeParent = F<Transform>(pane, "m_fakePinkHouseParent");
+		var fakeParent = Field<Transform>(pane, "m_fakePinkHouseParent");
 		var fake = All<NpcItemView>(fakeParent).Single();
 		Assert.Equal(("Forest", "treeSwing", "Free", true), (Text(pane, "m_themeTitle"), fake.NpcData.id, Text(fake, "m_priceText"), Active(pane, "m_ftueScrimObject")));
 		int steps = 0;
@@ -276,11 +276,11 @@ public class StoreTests
 		GameWorld.Run(0.3f);
 		Assert.Equal(Tile("treeSwing").transform.position, fakeParent.position);
 
-		Tap(B(fake, "m_buyButton"));
+		Tap(ButtonField(fake, "m_buyButton"));
 		Assert.Equal((1, false, true), (steps, On(fakeParent), On(Detail)));
 		pane.SetupPurchaseFTUE2(() => steps++);
 		Assert.Equal(("Free", false), (Text(Detail, "m_priceText"), Active(pane, "m_ftueScrimObject")));
-		Tap(B(pane, "m_fakePurchaseButtonParent"));
+		Tap(ButtonField(pane, "m_fakePurchaseButtonParent"));
 
 		var copy = player.placematPositions.npcs.Last();
 		Assert.Equal((2, 50, "treeSwing", "INVENTORY", true), (steps, player.smurfberries, copy.npcId, copy.location, copy.wasPurchased));
@@ -291,13 +291,13 @@ public class StoreTests
 		Open();
 		Assert.Equal(("Village", 0), (Text(pane, "m_themeTitle"), All<NpcItemView>(fakeParent).Count));
 
-		Tap(B(pane, "m_infoButton"));
+		Tap(ButtonField(pane, "m_infoButton"));
 		var store = NewPopupService.Instance.GetPopup<FtueStoreMivilinPopUp>("FtueStoreMivilinPopUp");
 		var place = NewPopupService.Instance.GetPopup<FtuePlaceMivilinPopup>("FtuePlaceMivilinPopUp");
 		Assert.True(On(store));
-		Tap(B(store, "m_closeButton"));
+		Tap(ButtonField(store, "m_closeButton"));
 		Assert.Equal((false, true), (On(store), On(place)));
-		Tap(B(place, "m_closeButton"));
+		Tap(ButtonField(place, "m_closeButton"));
 		Assert.False(On(place));
 	}
 }
